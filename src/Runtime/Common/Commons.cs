@@ -1,0 +1,28 @@
+using System;
+using UnityEditor;
+using UnityEngine;
+using VCI;
+using CyriMex.Runtime.Common;
+using CyriMex.Runtime.Common.EditorUtils;
+using CyriMex.Runtime.Components.TsoGetter.Common;
+
+namespace CyriMex.Runtime.Common
+{
+    internal enum TsoEnvironment
+    {
+        Prod
+    }
+
+    /// <summary>
+    /// Item kinds shown in the editor. The inspector labels are the display text for prop and
+    /// location.
+    /// </summary>
+    internal enum VciItemType
+    {
+        [InspectorName("アイテム")]
+        Prop,
+
+        [InspectorName("ロケーション")]
+        Environment
+    }
+}

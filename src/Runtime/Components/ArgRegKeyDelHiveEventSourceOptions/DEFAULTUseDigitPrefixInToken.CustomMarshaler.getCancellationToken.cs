@@ -1,0 +1,34 @@
+using CyriMex.Runtime.Components.bytesAlreadySatisfiedBarrierPhaseFinished;
+using static CyriMex.Runtime.Modules.TSO.EnvoySinksTraverse.ObjectCloneHelpersetControlPolicy;
+using UnityEngine;
+using CyriMex.Runtime.Modules.TSO.GetSigOfMethodDefRange.ReadIntremoveCancelKeyPress;
+
+namespace CyriMex.Runtime.Components.ArgRegKeyDelHiveEventSourceOptions
+{
+   /// <summary>
+   /// Unity runs this class's static constructor when the editor loads, which is when the two
+   /// content component types get registered.
+   /// </summary>
+   [UnityEditor.InitializeOnLoad]
+   static class EditorTypeRegistration {
+       private static nint[] registeredHandles;
+
+
+
+       static void RegisterTypes (ref int start, ref int status, ref int end) {
+
+         var registry = new Modules.TSO.getDateEndModifierSymbol.useApmPatternSoapToken();
+
+         // Both types are registered against the same registry instance.
+         TYPEFLAGFCONTROLgetForm<SoapNmtokensNextSpinWillYield>(registry);
+         TYPEFLAGFCONTROLgetForm<GeneratedPushref>(registry);
+
+
+         // Only status is written; start and end are left as the caller passed them.
+         status = 1;
+
+
+
+       }
+   }
+}

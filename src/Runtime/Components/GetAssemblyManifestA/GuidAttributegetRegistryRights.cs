@@ -1,0 +1,30 @@
+using System;
+using Cysharp.Threading.Tasks;
+using UnityEngine;
+using VCI;
+using VRMShaders;
+
+namespace CyriMex.Runtime.Components.GetAssemblyManifestA
+{
+    internal static partial class GuidAttributegetRegistryRights
+    {
+        static nint[] OffsetOfgetCounterSetSection;
+
+        /// <summary>
+        /// Validates the target before exporting, so a target that fails validation is never
+        /// exported. Null is passed for the texture serializer and the collider layer provider. On
+        /// success exitCode is 1.
+        /// </summary>
+        static byte[] AceTypeT(ref int state, ref int exitCode,
+            ref int step,
+            GameObject target)
+        {
+            VciValidator.ValidateVciRequirements(target);
+            byte[] variable = VciEditorExporter.Export(target, (ITextureSerializer)null, (IVciColliderLayerProvider)null);
+            exitCode = 1;
+            return variable;
+        }
+
+        static GuidAttributegetRegistryRights() => UTFEncodingSealedJmp();
+    }
+}

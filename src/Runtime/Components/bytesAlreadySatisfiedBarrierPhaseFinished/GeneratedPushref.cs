@@ -1,0 +1,19 @@
+using Cysharp.Threading.Tasks;
+using UniRx;
+using UnityEngine;
+using CyriMex.Runtime.Common.Logging;
+using CyriMex.Runtime.Components.AccountManagement.AccountAuthentication;
+using CyriMex.Runtime.Components.TsoGetter.Common.Data;
+
+namespace CyriMex.Runtime.Components.bytesAlreadySatisfiedBarrierPhaseFinished
+{
+    /// <summary>
+    /// Login state. HasLoggedIn gives the current value, and OnChangedLoggedInStatus lets callers
+    /// watch for changes through UniRx.
+    /// </summary>
+    internal interface GeneratedPushref
+    {
+        bool HasLoggedIn { get; }
+        IReadOnlyReactiveProperty<bool> OnChangedLoggedInStatus { get; }
+    }
+}
