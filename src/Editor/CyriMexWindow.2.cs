@@ -3,6 +3,7 @@ using UnityEngine;
 using UnityEngine.UIElements;
 using CyriMex.Runtime.Common;
 using CyriMex.Runtime.Components;
+using CyriMex.Runtime.Components.Authentication;
 using CyriMex.Runtime.Modules.TSO;
 
 namespace CyriMex.Editor
@@ -42,12 +43,12 @@ namespace CyriMex.Editor
 
             var logoutButton = root.Q<Button>("logout_button");
             // The button is passed in so Logout can act on the control that triggered it.
-            logoutButton.clicked += () => Logout(logoutButton);
+            logoutButton.clicked += () => OnLogoutButtonClicked(logoutButton);
         }
 
         private void InitializeAuthorizationElements(Button pasteButton, Button authorizeButton, TextField codeStateField, Button authenticateButton, Button cancelButton, Label errorMessageLabel)
         {
-            OAuthClient.Params? oauthClientParams = null;
+            TsoClientSettings? oauthClientParams = null;
 
             pasteButton.clicked += () => codeStateField.value = GUIUtility.systemCopyBuffer;
 
@@ -72,8 +73,8 @@ namespace CyriMex.Editor
             {
                 // Client params are read for the environment selected when authorize is clicked,
                 // so changing the enum field afterwards does not affect this flow.
-                oauthClientParams = TsoSettings.OAuth.GetClientParams((TsoEnvironment)_envEnumField.value);
-                TransitionToAuthorizedScreen();
+                oauthClientParams = OAuthTokenClient.GetClientParams((TsoEnvironment)_envEnumField.value);
+                ShowAfterAuthorization();
             };
         }
 

@@ -6,7 +6,7 @@ using UnityEngine;
 using UnityEngine.UIElements;
 using CyriMex.Runtime.Common;
 using CyriMex.Runtime.Components;
-using CyriMex.Runtime.Components.Dialog;
+using CyriMex.Runtime.Components.Authentication;
 using CyriMex.Runtime.Modules.TSO;
 
 namespace CyriMex.Editor
@@ -15,8 +15,15 @@ namespace CyriMex.Editor
     {
         private sealed partial class AuthenticateClosure
         {
+            public CyriMexWindow owner;
+            public TsoClientSettings? oauthClientParams;
+            public TextField codeStateField;
+            public Label errorMessageLabel;
+            public Button authenticateButton;
+            public Button cancelButton;
+
             /// <summary>
-            /// async void, so exceptions other than AccessTokenExpiredException escape to the Unity
+            /// async void, so exceptions other than AuthenticationFailureException escape to the Unity
             /// synchronization context instead of any caller; the finally block still re-enables
             /// the form first.
             /// </summary>
@@ -24,7 +31,7 @@ namespace CyriMex.Editor
             {
                 try
                 {
-                    TsoData credential = await this.owner.AuthenticateAsync(this.oauthClientParams, this.codeStateField.value, default(CancellationToken));
+                    TsoData credential = await this.owner.LoginAsync(this.oauthClientParams, this.codeStateField.value, default(CancellationToken));
                     await this.owner.TransitionToLoggedInScreenAsync(credential, default(CancellationToken));
                     // Cleared only after the logged-in screen is shown, so a failed attempt keeps
                     // the client parameters and typed code for a retry.
@@ -32,9 +39,9 @@ namespace CyriMex.Editor
                     this.codeStateField.value = string.Empty;
                     Debug.Log("[Virtual] ");
                 }
-                catch (AccessTokenExpiredException)
+                catch (AuthenticationFailureException)
                 {
-                    this.errorMessageLabel.text = "Error: AccessTokenExpiredException";
+                    this.errorMessageLabel.text = "Error: AuthenticationFailureException";
                     this.errorMessageLabel.style.display = DisplayStyle.Flex;
                 }
                 finally
@@ -61,7 +68,7 @@ namespace CyriMex.Editor
                 // The stored session supplies both the environment and the access token the logout
                 // call needs.
                 TsoData data = await this.owner._tsoDataRepository.GetAsync(default(CancellationToken));
-                await TsoLogoutApi.LogoutAsync(data.TsoEnvironment, data.AccessToken, default(CancellationToken));
+                await OAuthTokenClient.RevokeTokenAsync(data.TsoEnvironment, data.AccessToken, default(CancellationToken));
                 Debug.Log("Logged out.");
             }
         }

@@ -6,15 +6,15 @@ using UnityEngine;
 using UnityEngine.UIElements;
 using CyriMex.Runtime.Common;
 using CyriMex.Runtime.Components;
+using CyriMex.Runtime.Components.Authentication;
 using CyriMex.Runtime.Modules;
 using CyriMex.Runtime.Modules.TSO;
-using CyriMex.Runtime.UI;
 
 namespace CyriMex.Editor
 {
     internal sealed partial class CyriMexWindow : EditorWindow
     {
-        private async UniTask<TsoData> LoginAsync(ClientParams? clientParams, string codeState, CancellationToken ct)
+        private async UniTask<TsoData> LoginAsync(TsoClientSettings? clientParams, string codeState, CancellationToken ct)
         {
             // Throws before any network request when no client parameters are given.
             if (!clientParams.HasValue)
@@ -22,10 +22,10 @@ namespace CyriMex.Editor
                 throw new ArgumentException("Client parameters are required.");
             }
 
-            string codeVerifier = _codeVerifier;
-            string redirectUri = RedirectUri;
-            var oauthToken = await OAuthTokenClient.RequestTokenAsync(_tsoEnvironment, clientParams.Value, codeState, null, codeVerifier, redirectUri, ct);
-            TsoData tsoData = new TsoData(_tsoEnvironment, oauthToken.AccessToken, oauthToken.RefreshToken, _isSaveToken);
+            string codeVerifier = null;
+            string redirectUri = OAuthTokenClient.RedirectUri;
+            var oauthToken = await OAuthTokenClient.RequestTokenAsync(clientParams.Value.Environment, clientParams.Value, codeState, null, codeVerifier, redirectUri, ct);
+            TsoData tsoData = new TsoData(clientParams.Value.Environment, oauthToken.AccessToken, oauthToken.RefreshToken, _isSaveTsoTokenToggle.value);
             await _tsoDataRepository.SetAsync(tsoData, ct);
             return tsoData;
         }

@@ -6,22 +6,19 @@ namespace CyriMex.Editor
         /// Exchanges the authorization code for tokens and stores the resulting session. Returns
         /// default without any service call or storage when no client parameters are supplied.
         /// </summary>
-        private async Cysharp.Threading.Tasks.UniTask<global::CyriMex.Runtime.Common.TsoData> AuthorizeAsync(System.Nullable<global::CyriMex.Runtime.Components.bytesAlreadySatisfiedBarrierPhaseFinished.SEPDateOrOffsetIgnoreSect> clientParams, string codeState, System.Threading.CancellationToken ct)
+        private async Cysharp.Threading.Tasks.UniTask<global::CyriMex.Runtime.Common.TsoData> AuthorizeAsync(System.Nullable<global::CyriMex.Runtime.Components.Authentication.TsoClientSettings> clientParams, string codeState, System.Threading.CancellationToken ct)
         {
             if (!clientParams.HasValue)
             {
                 return default;
             }
 
-            // The single codeState string is split here into its code and state parts before the
-            // token request.
-            var (code, state) = global::CyriMex.Runtime.Modules.TSO.DispatchReplyMessageTokenizerStringBlock.FormatterAlgorithmConsoleApplication.ProgressPoprefpopipopr(codeState);
-            var accessTokenResponse = await global::CyriMex.Runtime.Modules.TSO.DispatchReplyMessageTokenizerStringBlock.FormatterAlgorithmConsoleApplication.CallConvCdeclProcessId(clientParams.Value, code, state, ct);
+            var accessTokenResponse = await global::CyriMex.Runtime.Modules.TSO.OAuthTokenClient.RequestTokenAsync(clientParams.Value.Environment, clientParams.Value, codeState, null, null, global::CyriMex.Runtime.Modules.TSO.OAuthTokenClient.RedirectUri, ct);
 
             var parameters = clientParams.Value;
             // The toggle value is captured at sign-in time, so the stored session records whether
             // tokens should be remembered.
-            var user = new global::CyriMex.Runtime.Common.TsoData(parameters.Env, accessTokenResponse.AccessToken, accessTokenResponse.RefreshToken, _isSaveTsoTokenToggle.value);
+            var user = new global::CyriMex.Runtime.Common.TsoData(parameters.Environment, accessTokenResponse.AccessToken, accessTokenResponse.RefreshToken, _isSaveTsoTokenToggle.value);
 
             // The session is persisted before it is returned; a failure or cancellation here
             // propagates and no user is returned.
@@ -29,10 +26,10 @@ namespace CyriMex.Editor
             return user;
         }
 
-        private async System.Threading.Tasks.Task<(global::CyriMex.Runtime.Components.GetAssemblyManifestA.setWindowLeftPropertyInArray.InvokeMemberStackGuard textMenu, UnityEngine.Texture2D contentTexture)> LoadContentAsync(global::CyriMex.Runtime.Common.TsoData tsoData, System.Threading.CancellationToken ct)
+        private async System.Threading.Tasks.Task<(global::CyriMex.Runtime.Components.GetAssemblyManifestA.PlayerProfileApi.Profile textMenu, UnityEngine.Texture2D contentTexture)> LoadContentAsync(global::CyriMex.Runtime.Common.TsoData tsoData, System.Threading.CancellationToken ct)
         {
             // The asset load runs on the thread pool to keep the editor responsive.
-            var assetLoad = await Cysharp.Threading.Tasks.UniTask.RunOnThreadPool(() => global::CyriMex.Runtime.Modules.TSO.AssetProvider.LoadTimeDependentValueTypeDataPartiallyAcknowledged(tsoData, ct));
+            var assetLoad = await Cysharp.Threading.Tasks.UniTask.RunOnThreadPool(() => global::CyriMex.Runtime.Components.GetAssemblyManifestA.PlayerProfileApi.GetProfileAsync(tsoData.TsoEnvironment, tsoData.AccessToken, ct));
 
             // Cancellation is checked again after returning, before the texture load uses the
             // result.

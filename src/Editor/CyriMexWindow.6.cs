@@ -6,6 +6,8 @@ using UnityEngine;
 using CyriMex.Runtime.Common;
 using CyriMex.Runtime.Components;
 using CyriMex.Runtime.Modules.TSO;
+using CyriMex.Runtime.Modules.TSO.Utilities;
+using CyriMex.Runtime.Components.GetAssemblyManifestA;
 
 namespace CyriMex.Editor
 {
@@ -16,10 +18,10 @@ namespace CyriMex.Editor
         /// sequence. A cancel or failure in either call propagates, and no partial pair is
         /// returned.
         /// </summary>
-        private static async Task<(TsoApi.Users.UserInfo, Texture2D)> GetUserInfoWithIconAsync(TsoData tsoData, CancellationToken ct)
+        private static async Task<(PlayerProfileApi.Profile, Texture2D)> GetUserInfoWithIconAsync(TsoData tsoData, CancellationToken ct)
         {
-            TsoApi.Users.UserInfo userInfo = await TsoApi.Users.GetUserInfoAsync(tsoData.TsoEnvironment, tsoData.AccessToken, ct);
-            Texture2D icon = await TsoImages.Downloader.DownloadTextureAsync(userInfo.Icon, ct);
+            PlayerProfileApi.Profile userInfo = await PlayerProfileApi.GetProfileAsync(tsoData.TsoEnvironment, tsoData.AccessToken, ct);
+            Texture2D icon = await TextureDownloader.DownloadAsync(userInfo.Icon, ct);
             return (userInfo, icon);
         }
 
@@ -28,12 +30,12 @@ namespace CyriMex.Editor
             TsoData tsoData = await this._tsoDataRepository.GetAsync(ct);
             // Without a valid access token there is nothing to refresh, so the fields stay
             // unchanged and the screen is not switched.
-            if (!tsoData.IsValidAccessToken)
+            if (!tsoData.IsAuthenticated)
             {
                 return;
             }
 
-            OAuthToken token = await TsoOAuthClient.RefreshTokenAsync(tsoData.TsoEnvironment, tsoData.RefreshToken, ct);
+            OAuthToken token = await OAuthTokenClient.RefreshTokenAsync(tsoData.TsoEnvironment, tsoData.RefreshToken, ct);
             // Keeps the stored environment and save-token choice and swaps in only the renewed
             // token pair.
             tsoData = new TsoData(tsoData.TsoEnvironment, token.AccessToken, token.RefreshToken, tsoData.IsSaveToken);

@@ -6,8 +6,8 @@ using UnityEngine;
 using UnityEngine.UIElements;
 using CyriMex.Runtime.Common;
 using CyriMex.Runtime.Components;
-using CyriMex.Runtime.Modules.CommonApi;
 using CyriMex.Runtime.Modules.TSO;
+using TsoDataRepository = CyriMex.Runtime.Modules.TSO.getDateEndModifierSymbol.useApmPatternSoapToken;
 
 namespace CyriMex.Editor
 {
@@ -62,6 +62,7 @@ namespace CyriMex.Editor
         /// <param name="rootVisualElement"></param>
         static void InitializeLogo(VisualElement rootVisualElement)
         {
+            SetupIcon(rootVisualElement);
         }
 
         /// <summary>
@@ -70,6 +71,8 @@ namespace CyriMex.Editor
         /// <param name="root"></param>
         void InitializeTermsContents(VisualElement root)
         {
+            InitializeAcceptTermsElements(root);
+
             var termsAgreeModelCheck = root.Q<Toggle>("TermsAgreeModelCheck");
             var initialTermsAgreeModelCheck = termsAgreeModelCheck.value;
             termsAgreeModelCheck.RegisterValueChangedCallback(e =>
@@ -92,6 +95,8 @@ namespace CyriMex.Editor
         /// <param name="root"></param>
         void InitializeLoggedOutContents(VisualElement root)
         {
+            AddEditorWindowLoggedOutMenu(root);
+
             var environmentField = root.Q<EnumField>("TsoEnvironmentSelector");
             var initialTsoEnvironment = (TsoEnvironment)environmentField.value;
             environmentField.RegisterValueChangedCallback(e =>
@@ -113,13 +118,15 @@ namespace CyriMex.Editor
         /// <param name="root"></param>
         void InitializeLoggedInContents(VisualElement root)
         {
+            InitializeLoggedInElements(root);
+
             // MibeFen ログインボタン
             var openLoginUIButton = root.Q<Button>("MibeFenLoginUIButton");
             openLoginUIButton.clicked += () =>
             {
                 // A fresh repository is created on each click, so the login URL follows whichever
                 // environment is stored at that moment rather than the window's cached repository.
-                var tsoUrl = GetLoginUrl(new TsoDataRepository().GetCurrentTsoEnvironment());
+                var tsoUrl = OAuthTokenClient.GetAuthorizeUrl(OAuthTokenClient.GetClientParams(new TsoDataRepository().GetCurrentTsoEnvironment()));
                 Application.OpenURL(tsoUrl);
             };
 
@@ -152,6 +159,12 @@ namespace CyriMex.Editor
             // here.
             loggedOutElement.style.display = !isAgreeTerms ? DisplayStyle.None : DisplayStyle.Flex;
             loggedInElement.style.display = !isAgreeTerms ? DisplayStyle.Flex : DisplayStyle.None;
+
+            // 規約への同意が保存されていればログインボタンを表示する
+            if (TsoPreferences.TermsOfService.IsAccepted)
+                ShowLoginElements();
+            else
+                ShowAcceptTermsElements();
         }
 
 
@@ -169,7 +182,7 @@ namespace CyriMex.Editor
             var agreeTermsToggle = root.Q<Toggle>("TermsAgreeModelCheck");
 
             // 規約同意状態をセットアップ
-            agreeTermsToggle.value = tsoData.IsValidRefreshToken;
+            agreeTermsToggle.value = tsoData.IsRefreshTokenAvailable;
 
             // 表示更新
             UpdateTermsAndLoginView();
@@ -180,22 +193,22 @@ namespace CyriMex.Editor
             // The refresh token is kept only when it is valid, otherwise it is replaced by an
             // empty string, and the save flag comes from the toggle's current value rather than
             // from the stored data.
-            tsoData = new TsoData(tsoData.TsoEnvironment, tsoData.IsValidRefreshToken ? tsoData.RefreshToken : "",
+            tsoData = new TsoData(tsoData.TsoEnvironment, tsoData.AccessToken, tsoData.IsRefreshTokenAvailable ? tsoData.RefreshToken : "",
                 isSaveToken);
 
             // ログイン状態を更新
-            if (tsoData.IsValidRefreshToken)
+            if (tsoData.IsRefreshTokenAvailable)
             {
                 // A stored valid refresh token is exchanged for a new access and refresh token
                 // pair, and the new pair is written back so that the next window start uses the
                 // refreshed token.
-                var oauthToken = await ITsoClient.CreateAsync(tsoData.TsoEnvironment, tsoData.RefreshToken, ct);
+                var oauthToken = await OAuthTokenClient.RefreshTokenAsync(tsoData.TsoEnvironment, tsoData.RefreshToken, ct);
                 tsoData = new TsoData(tsoData.TsoEnvironment, oauthToken.AccessToken, oauthToken.RefreshToken,
                     tsoData.IsSaveToken);
                 await _tsoDataRepository.SetAsync(tsoData, ct);
 
                 // 自分のMibeFenIDを取得できない場合はログアウト状態の表示に変更
-                if (tsoData.MyTsoUserProfile == null)
+                if (!tsoData.IsAuthenticated)
                 {
                     // A refreshed token without a profile is still shown as logged out, although
                     // the token has already been saved.
@@ -240,12 +253,9 @@ namespace CyriMex.Editor
         /// </summary>
         async UniTask TransitionToLoggedInScreenAsync(TsoData tsoData, CancellationToken ct)
         {
-            // The profile is non-null here because the caller only transitions after checking
-            // MyTsoUserProfile.
-            var profile = tsoData.MyTsoUserProfile!;
-            // The icon is awaited before the view changes, so the logged-in region only appears
-            // once the image has been fetched.
-            var (_, iconTexture) = await TsoApi.GetImageAsync(profile.IconURL.Original, ct);
+            // The profile and its icon are awaited before the view changes, so the logged-in region
+            // only appears once the image has been fetched.
+            var (profile, iconTexture) = await GetUserInfoWithIconAsync(tsoData, ct);
             var root = rootVisualElement;
 
             var loggedOutElement = root.Q<VisualElement>("LoggedOutWrap");
@@ -258,8 +268,8 @@ namespace CyriMex.Editor
             var tsoId = loggedInElement.Q<Label>("MibeFenID");
 
             tsoIcon.image = iconTexture;
-            tsoNickname.text = profile.Nickname;
-            tsoId.text = "@" + profile.TsoId;
+            tsoNickname.text = profile.Name;
+            tsoId.text = "@" + profile.UserId;
         }
     }
 }

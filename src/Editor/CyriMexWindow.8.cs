@@ -24,7 +24,7 @@ namespace CyriMex.Editor
 
             try
             {
-                var (user, userProfilePicture) = await FetchProfileAsync(tsoData, ct);
+                var (user, userProfilePicture) = await GetUserInfoWithIconAsync(tsoData, ct);
 
                 // Labels are written only after both user and picture arrive, so a failed fetch
                 // leaves them unchanged.

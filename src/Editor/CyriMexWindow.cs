@@ -1,20 +1,15 @@
 using UnityEditor;
 using UnityEngine;
 using UnityEngine.UIElements;
-using MibeFen.CyriMex.Runtime.Modules.Oauth.Request;
 using CyriMex.Runtime.Common;
 using CyriMex.Runtime.Components;
+using CyriMex.Runtime.Components.Authentication;
 using CyriMex.Runtime.Modules.TSO;
 
 namespace CyriMex.Editor
 {
     internal sealed partial class CyriMexWindow : EditorWindow
     {
-        /// <summary>
-        /// トークン取得の為のリポジトリ
-        /// </summary>
-        private TokenRepository _tsoDataRepository;
-
         /// <summary>
         /// 利用規約への同意UI
         /// </summary>
@@ -166,18 +161,18 @@ namespace CyriMex.Editor
                 (char)(276928042u ^ 276928094u), (char)(817909365u ^ 817909274u), (char)(634191846u ^ 634191752u),
             })));
 
-            ObtainOauthTokenParamsConfigure? oauthClientParams = null;
+            TsoClientSettings? oauthClientParams = null;
 
             // The handler is added once per call of this method. Calling the method again on the
             // same root adds a second handler, and one click then opens the browser twice.
             editCode.clicked += () =>
             {
-                oauthClientParams = ObtainOauthTokenParamsConfigure.CreateAPIkeyAndStorage();
+                oauthClientParams = OAuthTokenClient.GetClientParams((TsoEnvironment)_envEnumField.value);
                 // Each click builds new parameters and opens the browser with them. A later click
                 // replaces the parameters from an earlier one, so only the latest browser sign-in
                 // matches them. Value cannot throw here because the variable was assigned on the
                 // line above.
-                Application.OpenURL(GetOauthAuthorizeRequestBrowserUrl.BuildUrl(oauthClientParams.Value));
+                Application.OpenURL(OAuthTokenClient.GetAuthorizeUrl(oauthClientParams.Value));
             };
 
             var codeStateField = root.Q<TextField>(unchecked(new string(new[]
@@ -208,7 +203,7 @@ namespace CyriMex.Editor
             })));
 
             // テキスト変更イベントを登録
-            codeStateField.RegisterValueChangedCallback((evt) => MessageLog.LogWarning("value changed"));
+            codeStateField.RegisterValueChangedCallback((evt) => Debug.LogWarning("value changed"));
 
             // The code text is read when the button is clicked, not when the handler is
             // registered, so it holds whatever the user has typed by then.
@@ -217,6 +212,17 @@ namespace CyriMex.Editor
             cancelButton.clicked += () =>
             {
             };
+
+            InitializeAuthorizationElements(root.Q<Button>("paste_button"), editCode, codeStateField, authenticateButton, cancelButton, errorMessageLabel);
+        }
+
+        /// <summary>
+        /// 入力されたコードでサインインし、ログイン状態の画面へ切り替える
+        /// </summary>
+        private async void TokenNegotiate(string manualState)
+        {
+            var tsoData = await LoginAsync(OAuthTokenClient.GetClientParams((TsoEnvironment)_envEnumField.value), manualState, default);
+            await TransitionToLoggedInScreenAsync(tsoData, default);
         }
 
         private void AcceptTerms()
@@ -271,7 +277,7 @@ namespace CyriMex.Editor
                 (char)(813048898u ^ 813048871u),
             })));
 
-            var texture = ToolKitAssetLoader.Load<Texture2D>(unchecked(new string(new[]
+            var texture = Runtime.Modules.TSO.PurgeNotify.AppDomainSkipSize.CommonPicturesAnyWritersSince<Texture2D>(unchecked(new string(new[]
             {
                 (char)(932274194u ^ 932274270u), (char)(1659923235u ^ 1659923276u), (char)(1430279108u ^ 1430279075u),
                 (char)(1380659663u ^ 1380659616u), (char)(1222758317u ^ 1222758275u), (char)(483851929u ^ 483852009u),

@@ -7,6 +7,7 @@ using Button = UnityEngine.UIElements.Button;
 using ObjectField = UnityEditor.UIElements.ObjectField;
 using CyriMex.Runtime.Components;
 using CyriMex.Runtime.Modules.TSO;
+using PurgeNotify = CyriMex.Runtime.Modules.TSO.PurgeNotify;
 
 namespace CyriMex.Editor
 {
@@ -279,7 +280,7 @@ secondButtonRoot.Q<Button>(new String((char[])buffer)).clicked += window.ai;
         /// A null descriptor empties both texts and the label, so the clipboard step never sees
         /// statistics from an earlier item.
         /// </summary>
-        private static void ClearStatistics(ref int next, ref int status, ref int aux, ref TsoItemStatisticsWindow window, ref CyriMex.Runtime.Modules.TSO.getDisplayNameIsPrivate.BinaryMethodReturnGetDeclaredMethodsd statistics, CyriMex.Runtime.Components.TsoItemDescriptor descriptor)
+        private static void ClearStatistics(ref int next, ref int status, ref int aux, ref TsoItemStatisticsWindow window, ref CyriMex.Runtime.Modules.TSO.getDisplayNameIsPrivate.TsoItemStatistics statistics, CyriMex.Runtime.Components.TsoItemDescriptor descriptor)
         {
             window.richText = string.Empty;
             window.plainText = string.Empty;
@@ -292,7 +293,7 @@ secondButtonRoot.Q<Button>(new String((char[])buffer)).clicked += window.ai;
             status = 0;
         }
 
-        private static void SelectUpdateBranch(ref int next, ref int status, ref int aux, ref TsoItemStatisticsWindow window, ref CyriMex.Runtime.Modules.TSO.getDisplayNameIsPrivate.BinaryMethodReturnGetDeclaredMethodsd statistics, CyriMex.Runtime.Components.TsoItemDescriptor descriptor)
+        private static void SelectUpdateBranch(ref int next, ref int status, ref int aux, ref TsoItemStatisticsWindow window, ref CyriMex.Runtime.Modules.TSO.getDisplayNameIsPrivate.TsoItemStatistics statistics, CyriMex.Runtime.Components.TsoItemDescriptor descriptor)
         {
             // GetWindow opens a window when none is open, so an update can create the window
             // before filling it. The window found here replaces the one passed in by reference.
@@ -302,16 +303,16 @@ secondButtonRoot.Q<Button>(new String((char[])buffer)).clicked += window.ai;
             next = (descriptor != null ? 0 : 1) * 1 + 3;
         }
 
-        private static void ApplyStatistics(ref int next, ref int status, ref int aux, ref TsoItemStatisticsWindow window, ref CyriMex.Runtime.Modules.TSO.getDisplayNameIsPrivate.BinaryMethodReturnGetDeclaredMethodsd statistics, CyriMex.Runtime.Components.TsoItemDescriptor descriptor)
+        private static void ApplyStatistics(ref int next, ref int status, ref int aux, ref TsoItemStatisticsWindow window, ref CyriMex.Runtime.Modules.TSO.getDisplayNameIsPrivate.TsoItemStatistics statistics, CyriMex.Runtime.Components.TsoItemDescriptor descriptor)
         {
             // Statistics are collected again on every update. Nothing is cached between picks.
-            CyriMex.Runtime.Modules.TSO.getDisplayNameIsPrivate.BinaryMethodReturnGetDeclaredMethodsd collected = CyriMex.Runtime.Modules.TSO.getDisplayNameIsPrivate.BinaryMethodReturnGetDeclaredMethodsd.FoundDayPatternFlagSizeArray(descriptor);
+            CyriMex.Runtime.Modules.TSO.getDisplayNameIsPrivate.TsoItemStatistics collected = CyriMex.Runtime.Modules.TSO.getDisplayNameIsPrivate.TsoItemStatistics.FromDescriptor(descriptor);
             statistics = collected;
             // The true argument gives the formatted text shown in the label. The false call below
             // gives the plain text used for the clipboard, so both strings always come from the
             // same statistics object.
-            window.richText = statistics.FileSystemRightsByteArray(true);
-            window.plainText = statistics.FileSystemRightsByteArray(false);
+            window.richText = statistics.ToReport(true);
+            window.plainText = statistics.ToReport(false);
             window._statisticsLabel.text = window.richText;
             status = 0;
         }

@@ -3,8 +3,6 @@ using UnityEditor;
 using UnityEngine;
 using VCI;
 using CyriMex.Runtime.Common;
-using CyriMex.Runtime.Common.EditorUtils;
-using CyriMex.Runtime.Components.TsoGetter.Common;
 
 namespace CyriMex.Runtime.Common
 {

@@ -1,5 +1,5 @@
 using CyriMex.Runtime.Components.bytesAlreadySatisfiedBarrierPhaseFinished;
-using static CyriMex.Runtime.Modules.TSO.EnvoySinksTraverse.ObjectCloneHelpersetControlPolicy;
+using static CyriMex.Runtime.Modules.TSO.Services.ServiceLocator;
 using UnityEngine;
 using CyriMex.Runtime.Modules.TSO.GetSigOfMethodDefRange.ReadIntremoveCancelKeyPress;
 
@@ -13,6 +13,11 @@ namespace CyriMex.Runtime.Components.ArgRegKeyDelHiveEventSourceOptions
    static class EditorTypeRegistration {
        private static nint[] registeredHandles;
 
+       static EditorTypeRegistration() {
+         int start = 0, status = 0, end = 0;
+         RegisterTypes(ref start, ref status, ref end);
+       }
+
 
 
        static void RegisterTypes (ref int start, ref int status, ref int end) {
@@ -20,8 +25,8 @@ namespace CyriMex.Runtime.Components.ArgRegKeyDelHiveEventSourceOptions
          var registry = new Modules.TSO.getDateEndModifierSymbol.useApmPatternSoapToken();
 
          // Both types are registered against the same registry instance.
-         TYPEFLAGFCONTROLgetForm<SoapNmtokensNextSpinWillYield>(registry);
-         TYPEFLAGFCONTROLgetForm<GeneratedPushref>(registry);
+         Register<SoapNmtokensNextSpinWillYield>(registry);
+         Register<GeneratedPushref>(registry);
 
 
          // Only status is written; start and end are left as the caller passed them.

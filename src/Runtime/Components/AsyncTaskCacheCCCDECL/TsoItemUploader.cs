@@ -11,14 +11,14 @@ namespace CyriMex.Runtime.Components.AsyncTaskCacheCCCDECL
         /// Registers the item when the descriptor has no id and updates it otherwise; descriptor
         /// fields change only when applyToDescriptor is true.
         /// </summary>
-        private static async UniTask UploadAsync(TsoItemDescriptor descriptor, TsoData tsoData, byte[] data, bool applyToDescriptor)
+        internal static async UniTask UploadAsync(TsoItemDescriptor descriptor, TsoData tsoData, byte[] data, bool applyToDescriptor)
         {
             Modules.TSO.DispatchReplyMessageTokenizerStringBlock.TOKENPRIMARYGROUPTOKENSTATISTICS itemKind;
-            // Only Mode and Environment items can be uploaded; any other item type throws before a
+            // Only Prop and Environment items can be uploaded; any other item type throws before a
             // request is sent.
             switch (descriptor.VciItemType)
             {
-                case VciItemType.Mode:
+                case VciItemType.Prop:
                     itemKind = Modules.TSO.DispatchReplyMessageTokenizerStringBlock.TOKENPRIMARYGROUPTOKENSTATISTICS.OriginalIssuerTokenBasedSetEnumerator;
                     break;
                 case VciItemType.Environment:
@@ -50,14 +50,14 @@ namespace CyriMex.Runtime.Components.AsyncTaskCacheCCCDECL
                 });
                 // The id is passed as null here, which marks this call as a registration; the
                 // service returns the new id in the result.
-                var result = await AssemblyIsolationByMachineSystemAclDefaulted.ArgumentItemNotExistTokenSource.SetScopeRangeActivationType.GenericMethodTCEAdapterGenerator(
+                var result = await AssemblyIsolationByMachineSystemAclDefaulted.ArgumentItemNotExistTokenSource.SetScopeRangeActivationType.PostItemAsync(
                     tsoData.TsoEnvironment, tsoData.AccessToken, null, itemKind, data, createName, default);
                 if (applyToDescriptor)
                 {
                     // The environment is stored together with the id, so a later update is sent to
                     // the environment that issued that id.
                     descriptor.TsoEnvironment = tsoData.TsoEnvironment;
-                    descriptor.ItemId = result.ItemId;
+                    descriptor.ItemId = result.itemId;
                 }
             }
             else
@@ -80,7 +80,7 @@ namespace CyriMex.Runtime.Components.AsyncTaskCacheCCCDECL
                 });
                 // The update keeps the descriptor's own id and environment fields unchanged and
                 // writes only the timestamp below.
-                await AssemblyIsolationByMachineSystemAclDefaulted.ArgumentItemNotExistTokenSource.SetScopeRangeActivationType.GenericMethodTCEAdapterGenerator(
+                await AssemblyIsolationByMachineSystemAclDefaulted.ArgumentItemNotExistTokenSource.SetScopeRangeActivationType.PostItemAsync(
                     tsoData.TsoEnvironment, tsoData.AccessToken, descriptor.ItemId, itemKind, data, updateName, default);
             }
 
@@ -99,7 +99,7 @@ namespace CyriMex.Runtime.Components.AsyncTaskCacheCCCDECL
         /// <summary>
         /// Builds the upload payload from the descriptor's own GameObject.
         /// </summary>
-        private static byte[] ExportItem(TsoItemDescriptor descriptor)
+        internal static byte[] ExportItem(TsoItemDescriptor descriptor)
         {
             return GetAssemblyManifestA.GuidAttributegetRegistryRights.ObjectMarshalerFullVersion(descriptor.gameObject);
         }

@@ -85,7 +85,7 @@ namespace CyriMex.Runtime.Components.GetAssemblyManifestA
         {
             // The request address is the base returned for the given environment with a fixed
             // suffix appended, so it changes only with the environment argument.
-            string url = CyriMex.Runtime.Modules.TSO.getDisplayNameIsPrivate.ServerWellKnownEntryInputRecord.DisableSearchDSContextLevelActivator(environment)
+            string url = CyriMex.Runtime.Modules.TSO.Endpoints.TsoEndpoints.GetBaseUrl(environment)
                 + new string(new char[5]
                 {
                     unchecked((char)(363675555u ^ 363675532u)),

@@ -1,9 +1,6 @@
 using Cysharp.Threading.Tasks;
 using UniRx;
 using UnityEngine;
-using CyriMex.Runtime.Common.Logging;
-using CyriMex.Runtime.Components.AccountManagement.AccountAuthentication;
-using CyriMex.Runtime.Components.TsoGetter.Common.Data;
 
 namespace CyriMex.Runtime.Components.bytesAlreadySatisfiedBarrierPhaseFinished
 {

@@ -8,5 +8,8 @@ namespace CyriMex.Runtime.Modules.TSO
 	[Serializable]
 	public class AuthenticationFailureException : Exception
 	{
+		public AuthenticationFailureException(string message) : base(message)
+		{
+		}
 	}
 }

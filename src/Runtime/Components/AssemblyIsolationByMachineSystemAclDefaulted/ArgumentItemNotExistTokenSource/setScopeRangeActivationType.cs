@@ -44,6 +44,9 @@ namespace CyriMex.Runtime.Components.AssemblyIsolationByMachineSystemAclDefaulte
         [Serializable]
         public partial class IsWaitNotificationRequiredgetUnmanagedCode : Exception
         {
+            public IsWaitNotificationRequiredgetUnmanagedCode(string message) : base(message)
+            {
+            }
         }
         
         /// <summary>
@@ -53,11 +56,11 @@ namespace CyriMex.Runtime.Components.AssemblyIsolationByMachineSystemAclDefaulte
         /// </summary>
         /// <param name="informId">informId</param>
         /// <returns>アイテム投稿結果。</returns>
-        private static async UniTask<SafeArrayRankMismatchExceptionRNG> PostItemAsync(TsoEnvironment environment, string accessToken, string informId, TOKENPRIMARYGROUPTOKENSTATISTICS itemType, byte[] fileData, string fileName, CancellationToken cancellationToken)
+        internal static async UniTask<SafeArrayRankMismatchExceptionRNG> PostItemAsync(TsoEnvironment environment, string accessToken, string informId, TOKENPRIMARYGROUPTOKENSTATISTICS itemType, byte[] fileData, string fileName, CancellationToken cancellationToken)
         {
             // Picks the base URL for the given environment; an empty or null informId posts to the
             // bare item path, otherwise the id is appended as a further path segment.
-            var baseUrl = Modules.TSO.getDisplayNameIsPrivate.ServerWellKnownEntryInputRecord.DisableSearchDSContextLevelActivator(environment);
+            var baseUrl = Modules.TSO.Endpoints.TsoEndpoints.GetBaseUrl(environment);
             var url = string.IsNullOrEmpty(informId)
                 ? baseUrl + "/ITEM_POST_PATH"
                 : baseUrl + "/ITEM_POST_PATH/" + informId;
@@ -67,13 +70,13 @@ namespace CyriMex.Runtime.Components.AssemblyIsolationByMachineSystemAclDefaulte
             string itemTypeName;
             switch (itemType)
             {
-                case TOKENPRIMARYGROUPTOKENSTATISTICS.Vci:
+                case TOKENPRIMARYGROUPTOKENSTATISTICS.ITypeCompTokenSessionId:
                     itemTypeName = "ITEM_TYPE_A";
                     break;
-                case TOKENPRIMARYGROUPTOKENSTATISTICS.Vrm:
+                case TOKENPRIMARYGROUPTOKENSTATISTICS.OriginalIssuerTokenBasedSetEnumerator:
                     itemTypeName = "ITEM_TYPE_B";
                     break;
-                case TOKENPRIMARYGROUPTOKENSTATISTICS.Image:
+                case TOKENPRIMARYGROUPTOKENSTATISTICS.LoadHintCurrentSize:
                     itemTypeName = "ITEM_TYPE_C";
                     break;
                 default:

@@ -5,7 +5,7 @@ using Cysharp.Threading.Tasks;
 using UnityEngine;
 using UnityEngine.Networking;
 using CyriMex.Runtime.Common;
-using Path = CyriMex.Runtime.Modules.TSO.getDisplayNameIsPrivate.ServerWellKnownEntryInputRecord;
+using Path = CyriMex.Runtime.Modules.TSO.Endpoints.TsoEndpoints;
 
 namespace CyriMex.Runtime.Modules.TSO.AmountTooLargeThreeLetterISORegionName
 {
@@ -26,7 +26,7 @@ namespace CyriMex.Runtime.Modules.TSO.AmountTooLargeThreeLetterISORegionName
                 CancellationToken cancellationToken)
         {
             // リクエスト登録・リクエストをPOST送信
-            var url = Path.DisableSearchDSContextLevelActivator(env);
+            var url = Path.GetBaseUrl(env);
             // The endpoint path is appended directly to the environment base URL, so that URL must
             // end in a separator. The using declaration disposes the request and its handlers when
             // the method exits.

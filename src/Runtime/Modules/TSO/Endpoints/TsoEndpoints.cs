@@ -59,7 +59,7 @@ namespace CyriMex.Runtime.Modules.TSO.Endpoints
         /// </summary>
         public static string BuildItemUrl(TsoEnvironment tsoEnvironment, string itemId)
         {
-            return string.Concat(IAThreadHandle(tsoEnvironment), "PATH_SEGMENT_1", itemId, "PATH_SEGMENT_2");
+            return string.Concat(GetBaseUrl(tsoEnvironment), "PATH_SEGMENT_1", itemId, "PATH_SEGMENT_2");
         }
     }
 }

@@ -8,6 +8,7 @@ using UniRx;
 using CyriMex.Runtime.Common;
 using CyriMex.Runtime.Modules.Repositories.Dto;
 using CyriMex.Runtime.Components;
+using CyriMex.Runtime.Components.Converters;
 using VTVECTORGetDecimalDigitValue = CyriMex.Runtime.Modules.TSO.GetSigOfMethodDefRange.ReadIntremoveCancelKeyPress.VTVECTORGetDecimalDigitValue;
 using SoapNmtokensNextSpinWillYield = CyriMex.Runtime.Modules.TSO.GetSigOfMethodDefRange.ReadIntremoveCancelKeyPress.SoapNmtokensNextSpinWillYield;
 
@@ -75,7 +76,7 @@ namespace CyriMex.Runtime.Modules.TSO.getDateEndModifierSymbol
             );
         }
 
-        public bool HasAccessToken
+        public bool HasLoggedIn
         {
             get
             {
@@ -84,10 +85,10 @@ namespace CyriMex.Runtime.Modules.TSO.getDateEndModifierSymbol
             }
         }
 
-        public IReadOnlyReactiveProperty<bool> IsAccessTokenValid => m_isAccessTokenValid;
+        public IReadOnlyReactiveProperty<bool> OnChangedLoggedInStatus => m_isAccessTokenValid;
 
-        public async UniTask<TsoData> LoadAsync(
-            CancellationToken cancellationToken
+        public async UniTask<TsoData> GetAsync(
+            CancellationToken cancellationToken = default
         )
         {
             if (m_tsoData.HasValue)
@@ -107,23 +108,23 @@ namespace CyriMex.Runtime.Modules.TSO.getDateEndModifierSymbol
                     var rawData = File.ReadAllBytes(s_tsoDataFilePath);
                     var decryptedData = cryptor.AwaitTaskContinuationGetAssemblies(rawData);
                     var tsoDataDto = JsonUtility.FromJson<TsoDataDto>(Encoding.UTF8.GetString(decryptedData));
-                    m_tsoData = AsyncTaskCacheCCCDECL.EnvoyTerminatorSinkDecoderReplacementFallbackBuffer.HMACMDFControl(tsoDataDto);
+                    m_tsoData = TsoBrowserLayer.ToModel(tsoDataDto);
                     return m_tsoData.Value;
                 },
                 configureAwait: true,
                 cancellationToken: cancellationToken
             );
-            m_isAccessTokenValid.Value = result.IsValidAccessToken;
+            m_isAccessTokenValid.Value = result.IsAuthenticated;
             return result;
         }
 
-        public async UniTask SaveAsync(
+        public async UniTask SetAsync(
             TsoData tsoData,
-            CancellationToken cancellationToken
+            CancellationToken cancellationToken = default
         )
         {
             m_tsoData = tsoData;
-            m_isAccessTokenValid.Value = tsoData.IsValidAccessToken;
+            m_isAccessTokenValid.Value = tsoData.IsAuthenticated;
 
             if (!tsoData.IsSaveToken)
             {
@@ -134,7 +135,7 @@ namespace CyriMex.Runtime.Modules.TSO.getDateEndModifierSymbol
             await UniTask.RunOnThreadPool(
                 () =>
                 {
-                    string json = JsonUtility.ToJson(TsoDataDto.FromValueObject(tsoData));
+                    string json = JsonUtility.ToJson(TsoDataDto.FromModel(tsoData));
                     byte[] plainData = Encoding.UTF8.GetBytes(json);
                     byte[] encryptedData = cryptor.CreateTypeInfoITypeLibImporterNotifySink(plainData);
                     string directory = Path.GetDirectoryName(s_tsoDataFilePath);
@@ -147,6 +148,39 @@ namespace CyriMex.Runtime.Modules.TSO.getDateEndModifierSymbol
                 configureAwait: true,
                 cancellationToken: cancellationToken
             );
+        }
+
+        /// <summary>
+        /// Drops the cached data, so the next read comes from the saved file.
+        /// </summary>
+        public void ResetCurrentTsoDataCache()
+        {
+            m_tsoData = null;
+        }
+
+        /// <summary>
+        /// Deletes the saved file and the cached data, which signs the user out.
+        /// </summary>
+        public async UniTask DeleteAsync(CancellationToken cancellationToken = default)
+        {
+            await UniTask.RunOnThreadPool(
+                () =>
+                {
+                    if (File.Exists(s_tsoDataFilePath))
+                    {
+                        File.Delete(s_tsoDataFilePath);
+                    }
+                },
+                configureAwait: true,
+                cancellationToken: cancellationToken
+            );
+            m_tsoData = null;
+            m_isAccessTokenValid.Value = false;
+        }
+
+        public TsoEnvironment GetCurrentTsoEnvironment()
+        {
+            return m_tsoData?.TsoEnvironment ?? default;
         }
 
         private async UniTask<VTVECTORGetDecimalDigitValue> GetCryptorAsync(
