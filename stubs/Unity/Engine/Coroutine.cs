@@ -19,7 +19,7 @@ namespace UnityEngine
         public WaitForSeconds(float seconds) { m_Seconds = seconds; }
     }
 
-    // A running routine; the editor loop steps every running one once a frame (Update.ScriptRunDelayedDynamicFrameRate).
+    // A running routine; the editor loop steps every running one once a frame.
     public sealed class Coroutine : YieldInstruction
     {
         static readonly List<Coroutine> running = new List<Coroutine>();

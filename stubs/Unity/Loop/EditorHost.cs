@@ -206,7 +206,7 @@ namespace UnityEditor
         static void RunFrame()
         {
             Time.BeginFrame();
-            PlayerLoop.Run();
+            Coroutine.StepAll();
             EditorApplication.InvokeUpdate();
             quietFrames = workRan || UnityWebRequest.InFlight > 0 ? 0 : quietFrames + 1;
             workRan = false;

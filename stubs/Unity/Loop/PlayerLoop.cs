@@ -20,7 +20,7 @@ namespace UnityEngine.LowLevel
         static readonly object gate = new object();
         static PlayerLoopSystem current = GetDefaultPlayerLoop();
 
-        // The phases of a frame in Unity's order; Update runs the coroutines and then the main thread's queued work.
+        // The phases of a frame in Unity's order. In edit mode the editor does not run them; it keeps what is inserted.
         public static PlayerLoopSystem GetDefaultPlayerLoop()
         {
             static PlayerLoopSystem Phase(Type type, params PlayerLoopSystem[] subSystems) => new PlayerLoopSystem { type = type, subSystemList = subSystems };
@@ -34,8 +34,8 @@ namespace UnityEngine.LowLevel
                     Phase(typeof(UnityEngine.PlayerLoop.FixedUpdate)),
                     Phase(typeof(UnityEngine.PlayerLoop.PreUpdate)),
                     Phase(typeof(UnityEngine.PlayerLoop.Update),
-                        new PlayerLoopSystem { type = typeof(UnityEngine.PlayerLoop.Update.ScriptRunDelayedDynamicFrameRate), updateDelegate = Coroutine.StepAll },
-                        new PlayerLoopSystem { type = typeof(UnityEngine.PlayerLoop.Update.ScriptRunDelayedTasks), updateDelegate = EditorHost.RunQueuedWork }),
+                        new PlayerLoopSystem { type = typeof(UnityEngine.PlayerLoop.Update.ScriptRunDelayedDynamicFrameRate) },
+                        new PlayerLoopSystem { type = typeof(UnityEngine.PlayerLoop.Update.ScriptRunDelayedTasks) }),
                     Phase(typeof(UnityEngine.PlayerLoop.PreLateUpdate)),
                     Phase(typeof(UnityEngine.PlayerLoop.PostLateUpdate)),
                 },
@@ -52,19 +52,6 @@ namespace UnityEngine.LowLevel
             lock (gate) current = loop;
         }
 
-        // One frame: every system's update delegate, depth first, in list order.
-        internal static void Run() => Run(GetCurrentPlayerLoop());
-
-        static void Run(PlayerLoopSystem system)
-        {
-            if (system.updateDelegate != null)
-            {
-                try { system.updateDelegate(); }
-                catch (Exception e) { Debug.LogException(e); }
-            }
-            if (system.subSystemList == null) return;
-            foreach (var subSystem in system.subSystemList) Run(subSystem);
-        }
     }
 }
 
