@@ -7,7 +7,7 @@ using UnityEditor;
 namespace CyriMex.Tests
 {
     /// <summary>
-    /// One editor for the whole test run: a temporary Unity project whose Assets/CyriMex is src/,
+    /// One editor for the whole test run: a temporary Unity project whose Assets/CyriMex is src/Editor,
     /// and the editor loop started on it with the project's start-up hooks run.
     /// </summary>
     internal static class EditorFixture
@@ -21,8 +21,8 @@ namespace CyriMex.Tests
             var src = Path.GetFullPath(Path.Combine(Path.GetDirectoryName(thisFile), "..", "..", "src"));
             var project = Directory.CreateTempSubdirectory("cyrimex-project-").FullName;
             Directory.CreateDirectory(Path.Combine(project, "Assets", "Editor Default Resources"));
-            Directory.CreateSymbolicLink(Path.Combine(project, "Assets", "CyriMex"), src);
-            Directory.CreateSymbolicLink(Path.Combine(project, "Assets", "Editor Default Resources", "CyriMex"), src);
+            Directory.CreateSymbolicLink(Path.Combine(project, "Assets", "CyriMex"), Path.Combine(src, "Editor"));
+            Directory.CreateSymbolicLink(Path.Combine(project, "Assets", "Editor Default Resources", "CyriMex"), Path.Combine(src, "Editor"));
             EditorHost.Start(project, typeof(CyriMex.Editor.CyriMexWindow).Assembly);
             return project;
         }
