@@ -18,7 +18,7 @@ using Object = UnityEngine.Object;
 
 static class Program
 {
-    const string Help = "menu <path> | show | click <name> | type <name> <text> | toggle <name> on|off | enum <name> <member> | clear <name>"
+    const string Help = "menu <path> | close <window title> | show | click <name> | type <name> <text> | toggle <name> on|off | enum <name> <member> | clear <name>"
         + " | pick <name> <object> | clipboard [text] | create <name> [parent] | mesh <object> <n,n,...> [mesh] | mesh <object> <mesh>"
         + " | shader <name> <tex,...|-> [prop:type,...] | texture <name> WxH | material <name> <shader> [prop=WxH|prop=@texture ...]"
         + " | renderer <object> mesh|skinned <material|-,...> [--mesh <mesh>] | collider <object> box|sphere | vci <object> <title> <version>"
@@ -76,6 +76,11 @@ static class Program
                 Console.WriteLine(EditorApplication.ExecuteMenuItem(Rest(line, 1)) ? "ran " + Rest(line, 1) : $"no menu item {Rest(line, 1)} (false)");
                 return true;
             case "show": Show(); return false;
+            case "close":
+                var window = EditorWindow.openWindows.FirstOrDefault(x => x.titleContent.text == Rest(line, 1)) ?? throw new ArgumentException("no open window " + Rest(line, 1));
+                window.Close();
+                Console.WriteLine("closed " + Rest(line, 1));
+                return false;
             case "click":
                 var button = Element<Button>(Arg(1));
                 if (button != null) Console.WriteLine(button.Click() ? "clicked " + w[1] : w[1] + " is disabled");
@@ -248,7 +253,8 @@ static class Program
         var mesh = counts.Any(n => n < 0) ? Need<Mesh>(countsOrMesh) : new Mesh { name = meshName ?? go.name, subMeshCount = counts.Length };
         if (!made.Contains(mesh))
         {
-            for (var i = 0; i < counts.Length; i++) mesh.SetTriangles(new int[counts[i]], i);
+            for (var i = 0; i < counts.Length; i++)
+                mesh.SetIndices(new int[counts[i]], counts[i] % 3 == 0 ? MeshTopology.Triangles : counts[i] % 4 == 0 ? MeshTopology.Quads : counts[i] % 2 == 0 ? MeshTopology.Lines : MeshTopology.Points, i);
             made.Add(mesh);
         }
         GetOrAdd<MeshFilter>(go).sharedMesh = mesh;

@@ -7,6 +7,8 @@ using UnityEngine.UIElements;
 using CyriMex.Runtime.Common;
 using CyriMex.Runtime.Components;
 using CyriMex.Runtime.Modules.TSO;
+using CyriMex.Runtime.Modules.TSO.Services;
+using CyriMex.Runtime.Modules.TSO.GetSigOfMethodDefRange.ReadIntremoveCancelKeyPress;
 using TsoDataRepository = CyriMex.Runtime.Modules.TSO.getDateEndModifierSymbol.useApmPatternSoapToken;
 
 namespace CyriMex.Editor
@@ -21,7 +23,8 @@ namespace CyriMex.Editor
         /// </summary>
         public async void CreateGUI()
         {
-            _tsoDataRepository = new TsoDataRepository();
+            // The window shares the store that EditorTypeRegistration registers, so the inspectors see its sign-in.
+            _tsoDataRepository = (TsoDataRepository)ServiceLocator.Resolve<SoapNmtokensNextSpinWillYield>();
 
             // Equal minimum and maximum sizes keep the window fixed at 600 by 500.
             minSize = new Vector2(600, 500);

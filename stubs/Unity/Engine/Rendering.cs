@@ -39,7 +39,9 @@ namespace UnityEngine
         public Mesh sharedMesh { get; set; }
     }
 
-    // Only the index lists of the sub-meshes are kept (set with SetTriangles).
+    // Only the index lists of the sub-meshes are kept (set with SetIndices).
+    public enum MeshTopology { Triangles = 0, Quads = 2, Lines = 3, LineStrip = 4, Points = 5 }
+
     public sealed class Mesh : Object
     {
         readonly List<int[]> subMeshes = new List<int[]>();
@@ -57,12 +59,14 @@ namespace UnityEngine
             }
         }
 
-        public void SetTriangles(int[] triangles, int submesh)
+        // Each topology takes whole primitives: three indices a triangle, four a quad, two a line, one a point.
+        public void SetIndices(int[] indices, MeshTopology topology, int submesh)
         {
             CheckSubMesh(submesh);
-            if (triangles == null || triangles.Length % 3 != 0)
-                throw new ArgumentException("The number of supplied triangle indices must be a multiple of 3.", nameof(triangles));
-            subMeshes[submesh] = (int[])triangles.Clone();
+            var perPrimitive = topology switch { MeshTopology.Triangles => 3, MeshTopology.Quads => 4, MeshTopology.Lines => 2, _ => 1 };
+            if (indices == null || indices.Length % perPrimitive != 0)
+                throw new ArgumentException($"The number of supplied indices must be a multiple of {perPrimitive} for {topology}.", nameof(indices));
+            subMeshes[submesh] = (int[])indices.Clone();
         }
 
         public uint GetIndexCount(int submesh)

@@ -91,8 +91,8 @@ namespace CyriMex.Runtime.Components.AsyncTaskCacheCCCDECL
                     (char)(1351071279U ^ 1351071322U)
                 });
                 // The invariant culture keeps the stored text independent of the machine's locale,
-                // while DateTime.Now records local time rather than UTC.
-                descriptor.LastUpdatedAt = DateTime.Now.ToString(timestampFormat, CultureInfo.InvariantCulture);
+                // and the time is UTC, as the format's zone marker says.
+                descriptor.LastUpdatedAt = DateTime.UtcNow.ToString(timestampFormat, CultureInfo.InvariantCulture);
             }
         }
 
