@@ -1,6 +1,12 @@
 using System.Runtime.CompilerServices;
+using Xunit;
 using Cysharp.Threading.Tasks;
+using CyriMex.Runtime.Common;
+using CyriMex.Runtime.Modules.TSO.getDateEndModifierSymbol;
+using CyriMex.Runtime.Modules.TSO.GetSigOfMethodDefRange.ReadIntremoveCancelKeyPress;
+using CyriMex.Runtime.Modules.TSO.Services;
 using UnityEditor;
+using UnityEngine.UIElements;
 
 [assembly: Xunit.CollectionBehavior(DisableTestParallelization = true)]
 
@@ -12,7 +18,12 @@ namespace CyriMex.Tests
     /// </summary>
     internal static class EditorFixture
     {
+        public static readonly TsoServer.TsoService Service = StartService();
+
         public static readonly string ProjectPath = Start();
+
+        [ModuleInitializer]
+        internal static void StartWithTheTests() => _ = ProjectPath;
 
         public static string AssetsPath => Path.Combine(ProjectPath, "Assets");
 
@@ -27,8 +38,38 @@ namespace CyriMex.Tests
             return project;
         }
 
+        static TsoServer.TsoService StartService()
+        {
+            var service = TsoServer.TsoService.Start(0, log: TextWriter.Null);
+            Environment.SetEnvironmentVariable("UNITY_HOST_MAP", service.HostMapEntry);
+            return service;
+        }
+
         public static T Run<T>(Func<UniTask<T>> action) => EditorHost.Invoke(() => action().AsTask()).GetAwaiter().GetResult();
 
         public static void Run(Func<UniTask> action) => EditorHost.Invoke(() => action().AsTask()).GetAwaiter().GetResult();
+
+        public static useApmPatternSoapToken Store => (useApmPatternSoapToken)ServiceLocator.Resolve<SoapNmtokensNextSpinWillYield>();
+
+        /// <summary>Stores a sign-in with a live token pair of the service, or with the given access token.</summary>
+        public static void SignIn(string accessToken = null)
+        {
+            var (access, refresh) = Service.IssueTokens();
+            Run(() => Store.SetAsync(new TsoData(TsoEnvironment.Prod, accessToken ?? access, refresh, true)));
+        }
+
+        /// <summary>Clicks a button of the given root, then waits until the editor's async work is done.</summary>
+        public static void Click(VisualElement root, string name)
+        {
+            Assert.True(EditorHost.Invoke(() => root.Q<Button>(name).Click()), name + " was not clickable");
+            EditorHost.WaitIdle(TimeSpan.FromSeconds(10));
+        }
+
+        public static bool IsShown(VisualElement element)
+        {
+            for (; element != null; element = element.parent)
+                if (element.style.display.value == DisplayStyle.None) return false;
+            return true;
+        }
     }
 }
