@@ -31,6 +31,7 @@ namespace UnityEngine.UIElements
             }
             var type = (string)xml.Attribute("type");
             if (element is EnumField enumField && type != null) InitEnum(enumField, type, (string)xml.Attribute("value"));
+            if (element is UnityEditor.UIElements.ObjectField objectField && type != null) objectField.objectType = LoadedTypes.Find(type) ?? objectField.objectType;
             foreach (var attribute in xml.Attributes()) Apply(element, attribute.Name.LocalName, attribute.Value);
             parent.Add(element);
             foreach (var child in xml.Elements()) Build(child, element);
