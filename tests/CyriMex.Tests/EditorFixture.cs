@@ -25,8 +25,6 @@ namespace CyriMex.Tests
         [ModuleInitializer]
         internal static void StartWithTheTests() => _ = ProjectPath;
 
-        public static string AssetsPath => Path.Combine(ProjectPath, "Assets");
-
         static string Start([CallerFilePath] string thisFile = "")
         {
             var src = Path.GetFullPath(Path.Combine(Path.GetDirectoryName(thisFile), "..", "..", "src"));
