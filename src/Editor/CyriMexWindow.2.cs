@@ -3,7 +3,6 @@ using UnityEngine;
 using UnityEngine.UIElements;
 using CyriMex.Runtime.Common;
 using CyriMex.Runtime.Components;
-using CyriMex.Runtime.Components.Authentication;
 using CyriMex.Runtime.Modules.TSO;
 
 namespace CyriMex.Editor
@@ -48,7 +47,7 @@ namespace CyriMex.Editor
 
         private void InitializeAuthorizationElements(Button pasteButton, Button authorizeButton, TextField codeStateField, Button authenticateButton, Button cancelButton, Label errorMessageLabel)
         {
-            TsoClientSettings? oauthClientParams = null;
+            var closure = new AuthenticateClosure { owner = this, codeStateField = codeStateField, errorMessageLabel = errorMessageLabel, authenticateButton = authenticateButton, cancelButton = cancelButton };
 
             pasteButton.clicked += () => codeStateField.value = GUIUtility.systemCopyBuffer;
 
@@ -60,20 +59,28 @@ namespace CyriMex.Editor
                 authenticateButton.SetEnabled(hasCode);
             });
 
+            // The code text is read when the button is clicked, and the form stays disabled until
+            // the closure's finally block re-enables it.
+            authenticateButton.clicked += () =>
+            {
+                SetEnabledToElements(false, codeStateField, authenticateButton, cancelButton);
+                closure.OnAuthenticateClicked();
+            };
+
             cancelButton.clicked += () =>
             {
                 TransitionToLoggedOutScreen();
                 errorMessageLabel.style.display = DisplayStyle.None;
                 // Cancelling drops the captured params, so a later flow must authorize again
                 // before they are set.
-                oauthClientParams = null;
+                closure.oauthClientParams = null;
             };
 
             authorizeButton.clicked += () =>
             {
                 // Client params are read for the environment selected when authorize is clicked,
                 // so changing the enum field afterwards does not affect this flow.
-                oauthClientParams = OAuthTokenClient.GetClientParams((TsoEnvironment)_envEnumField.value);
+                closure.oauthClientParams = OAuthTokenClient.GetClientParams((TsoEnvironment)_envEnumField.value);
                 ShowAfterAuthorization();
             };
         }

@@ -37,6 +37,7 @@ namespace CyriMex.Editor
                     // the client parameters and typed code for a retry.
                     this.oauthClientParams = null;
                     this.codeStateField.value = string.Empty;
+                    this.errorMessageLabel.style.display = DisplayStyle.None;
                     Debug.Log("[Virtual] ");
                 }
                 catch (AuthenticationFailureException)

@@ -249,6 +249,8 @@ namespace CyriMex.Editor
             var loggedInElement = rootElement.Q<VisualElement>("LoggedInWrap");
             loggedOutElement.style.display = DisplayStyle.Flex;
             loggedInElement.style.display = DisplayStyle.None;
+            // The login panels go back to their state before authorization, without the code entry.
+            ShowBeforeAuthorization();
         }
 
         /// <summary>

@@ -205,24 +205,11 @@ namespace CyriMex.Editor
             // テキスト変更イベントを登録
             codeStateField.RegisterValueChangedCallback((evt) => Debug.LogWarning("value changed"));
 
-            // The code text is read when the button is clicked, not when the handler is
-            // registered, so it holds whatever the user has typed by then.
-            authenticateButton.clicked += () => TokenNegotiate(manualState: codeStateField.value);
-
             cancelButton.clicked += () =>
             {
             };
 
             InitializeAuthorizationElements(root.Q<Button>("paste_button"), editCode, codeStateField, authenticateButton, cancelButton, errorMessageLabel);
-        }
-
-        /// <summary>
-        /// 入力されたコードでサインインし、ログイン状態の画面へ切り替える
-        /// </summary>
-        private async void TokenNegotiate(string manualState)
-        {
-            var tsoData = await LoginAsync(OAuthTokenClient.GetClientParams((TsoEnvironment)_envEnumField.value), manualState, default);
-            await TransitionToLoggedInScreenAsync(tsoData, default);
         }
 
         private void AcceptTerms()
