@@ -46,6 +46,7 @@ namespace CyriMex.Tests
             Assert.Equal("Test User", root.Q<Label>("MibeFenNickname").text);
             Assert.Equal("@1001", root.Q<Label>("MibeFenID").text);
             Assert.Equal(16, root.Q<Image>("MibeFenIcon").image.width);
+            Assert.Equal("", root.Q<TextField>("tso_code_state").value);
             Assert.True(IsShown(root.Q<VisualElement>("LoggedInWrap")));
             Assert.False(IsShown(root.Q<VisualElement>("LoggedOutWrap")));
         }
@@ -65,13 +66,22 @@ namespace CyriMex.Tests
         }
 
         [Fact]
-        public void WrongCodeIsRefusedAndTheWindowStaysSignedOut()
+        public void WrongCodeIsShownInTheWindowAndCancelGoesBackToTheLoginButton()
         {
             var root = SignInThroughWindow("not-an-issued-code");
 
+            Assert.Equal("Error: AuthenticationFailureException", root.Q<Label>("error_message").text);
             Assert.True(IsShown(root.Q<VisualElement>("LoggedOutWrap")));
             Assert.False(IsShown(root.Q<VisualElement>("LoggedInWrap")));
             Assert.False(Run(() => Store.GetAsync()).IsAuthenticated);
+
+            // A retry disables the form while its request runs; the refusal enables it again.
+            Assert.False(EditorHost.Invoke(() => root.Q<Button>("authenticate_button").Click() && root.Q<TextField>("tso_code_state").enabledSelf));
+            EditorHost.WaitIdle(TimeSpan.FromSeconds(10));
+            Assert.True(root.Q<TextField>("tso_code_state").enabledSelf);
+
+            Click(root, "cancel_authentication_button");
+            Assert.False(IsShown(root.Q<VisualElement>("after_authorization")));
         }
 
         [Fact]
@@ -84,6 +94,7 @@ namespace CyriMex.Tests
 
             Assert.False(Run(() => Store.GetAsync()).IsAuthenticated);
             Assert.True(IsShown(root.Q<VisualElement>("LoggedOutWrap")));
+            Assert.False(IsShown(root.Q<VisualElement>("after_authorization")));
             Assert.ThrowsAny<Exception>(() => Run(() => PlayerProfileApi.GetProfileAsync(TsoEnvironment.Prod, token, default)));
         }
     }
