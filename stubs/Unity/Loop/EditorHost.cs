@@ -115,7 +115,7 @@ namespace UnityEditor
         }
 
         // True once nothing is queued for the main thread, no web request is in flight and ten frames (about 100 ms)
-        // in a row ran no queued work; false when the timeout passes first.
+        // in a row ran no queued work and found no thread-pool work waiting; false when the timeout passes first.
         public static bool WaitIdle(TimeSpan timeout)
         {
             if (IsMainThread) throw new InvalidOperationException("WaitIdle would block the editor main thread.");
@@ -208,7 +208,8 @@ namespace UnityEditor
             Time.BeginFrame();
             Coroutine.StepAll();
             EditorApplication.InvokeUpdate();
-            quietFrames = workRan || UnityWebRequest.InFlight > 0 ? 0 : quietFrames + 1;
+            // Work queued on the thread pool (UniTask.RunOnThreadPool) returns to this loop later, so it is not quiet.
+            quietFrames = workRan || UnityWebRequest.InFlight > 0 || ThreadPool.PendingWorkItemCount > 0 ? 0 : quietFrames + 1;
             workRan = false;
         }
 
