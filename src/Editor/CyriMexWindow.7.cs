@@ -157,11 +157,11 @@ namespace CyriMex.Editor
             // ログイン画面は未ログインと、ログイン完了で切り替え
             var loggedOutElement = rootElement.Q<VisualElement>("LoggedOutWrap");
             var loggedInElement = rootElement.Q<VisualElement>("LoggedInWrap");
-            // With the terms not agreed, the logged-out region is hidden and the logged-in region
-            // is shown, so the state of the terms toggle alone decides which of the two is visible
-            // here.
-            loggedOutElement.style.display = !isAgreeTerms ? DisplayStyle.None : DisplayStyle.Flex;
-            loggedInElement.style.display = !isAgreeTerms ? DisplayStyle.Flex : DisplayStyle.None;
+            // Only sign-in and sign-out switch the two (TransitionToLoggedInScreenAsync hides the
+            // logged-out region), so the terms toggle keeps whichever of them they last showed.
+            var isLoggedIn = loggedOutElement.style.display.value == DisplayStyle.None;
+            loggedOutElement.style.display = isLoggedIn ? DisplayStyle.None : DisplayStyle.Flex;
+            loggedInElement.style.display = isLoggedIn ? DisplayStyle.Flex : DisplayStyle.None;
 
             // 規約への同意が保存されていればログインボタンを表示する
             if (TsoPreferences.TermsOfService.IsAccepted)

@@ -85,6 +85,27 @@ namespace CyriMex.Tests
         }
 
         [Fact]
+        public void TheTermsBoxLeavesTheSignInPanelsAsSignInLeftThem()
+        {
+            Run(() => Store.DeleteAsync());
+            EditorHost.Invoke(() => TsoPreferences.TermsOfService.IsAccepted = false);
+            var root = OpenWindow();
+
+            // Accepting with the box unticked shows the login, not an empty profile.
+            Click(root, "accept_terms_button");
+            Assert.True(IsShown(root.Q<Button>("login_button")));
+            Assert.False(IsShown(root.Q<VisualElement>("LoggedInWrap")));
+
+            // Signed in with the box unticked, ticking it keeps the profile.
+            Click(root, "login_button");
+            EditorHost.Invoke(() => root.Q<TextField>("tso_code_state").value = CodeFromAuthorizePage());
+            Click(root, "authenticate_button");
+            EditorHost.Invoke(() => root.Q<Toggle>("TermsAgreeModelCheck").value = true);
+            Assert.True(IsShown(root.Q<VisualElement>("LoggedInWrap")));
+            Assert.False(IsShown(root.Q<VisualElement>("LoggedOutWrap")));
+        }
+
+        [Fact]
         public void SignOutRevokesTheTokenAtTheService()
         {
             var root = SignInThroughWindow();
