@@ -28,9 +28,9 @@ namespace CyriMex.Editor
         private async UniTask TransitionToNotLoggedIn(CancellationToken ct)
         {
             TsoData tsoData = await this._tsoDataRepository.GetAsync(ct);
-            // Without a valid access token there is nothing to refresh, so the fields stay
+            // Without a refresh token there is nothing to refresh, so the fields stay
             // unchanged and the screen is not switched.
-            if (!tsoData.IsAuthenticated)
+            if (!tsoData.IsRefreshTokenAvailable)
             {
                 return;
             }
