@@ -82,7 +82,7 @@ namespace CyriMex.Editor
                 {
                     // トグルが変わったらラベルを変更
                     var label = "MibeFen を使ったモデルの利用規約（簡易版）に\n同意したものとします。";
-                    termsAgreeModelCheck.Q<Label>().text = label;
+                    termsAgreeModelCheck.Q<Label>().text = e.newValue ? label : "ALSEの場合のラベル";
                     UpdateTermsAndLoginView();
                 }
             );

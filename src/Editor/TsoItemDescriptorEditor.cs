@@ -76,10 +76,10 @@ namespace CyriMex.Editor
 			var itemIdField = root.Q<PropertyField>("item_id");
 			itemIdField.RegisterCallback<ChangeEvent<string>>(e =>
 			{
-				// An empty id skips UpdateStatus, so the panels keep showing their previous
-				// uploaded or un-uploaded state.
+				// An empty id shows the un-uploaded panel, as the next upload registers a new item.
 				if (string.IsNullOrEmpty(e.newValue))
 				{
+					UpdateStatus();
 					UpdateEnvFieldDisplayState();
 					return;
 				}
