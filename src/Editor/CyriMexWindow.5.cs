@@ -26,16 +26,16 @@ namespace CyriMex.Editor
             return user;
         }
 
-        private async System.Threading.Tasks.Task<(global::CyriMex.Runtime.Components.GetAssemblyManifestA.PlayerProfileApi.Profile textMenu, UnityEngine.Texture2D contentTexture)> LoadContentAsync(global::CyriMex.Runtime.Common.TsoData tsoData, System.Threading.CancellationToken ct)
+        private async System.Threading.Tasks.Task<(global::CyriMex.Runtime.Components.PlayerProfileApi.Profile textMenu, UnityEngine.Texture2D contentTexture)> LoadContentAsync(global::CyriMex.Runtime.Common.TsoData tsoData, System.Threading.CancellationToken ct)
         {
             // The asset load runs on the thread pool to keep the editor responsive.
-            var assetLoad = await Cysharp.Threading.Tasks.UniTask.RunOnThreadPool(() => global::CyriMex.Runtime.Components.GetAssemblyManifestA.PlayerProfileApi.GetProfileAsync(tsoData.TsoEnvironment, tsoData.AccessToken, ct));
+            var assetLoad = await Cysharp.Threading.Tasks.UniTask.RunOnThreadPool(() => global::CyriMex.Runtime.Components.PlayerProfileApi.GetProfileAsync(tsoData.TsoEnvironment, tsoData.AccessToken, ct));
 
             // Cancellation is checked again after returning, before the texture load uses the
             // result.
             ct.ThrowIfCancellationRequested();
 
-            var defaultTexture = global::CyriMex.Runtime.Modules.TSO.PurgeNotify.AppDomainSkipSize.CommonPicturesAnyWritersSince<UnityEngine.Texture2D>(new string(new[]
+            var defaultTexture = global::CyriMex.Runtime.Modules.TSO.ToolKitAssetLoader.Load<UnityEngine.Texture2D>(new string(new[]
             {
                 (char)(898176370u ^ 898176310u),
                 (char)(1377585190u ^ 1377585219u),

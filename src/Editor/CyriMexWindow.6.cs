@@ -7,7 +7,6 @@ using CyriMex.Runtime.Common;
 using CyriMex.Runtime.Components;
 using CyriMex.Runtime.Modules.TSO;
 using CyriMex.Runtime.Modules.TSO.Utilities;
-using CyriMex.Runtime.Components.GetAssemblyManifestA;
 
 namespace CyriMex.Editor
 {

@@ -8,8 +8,6 @@ using CyriMex.Runtime.Common;
 using CyriMex.Runtime.Components;
 using CyriMex.Runtime.Modules.TSO;
 using CyriMex.Runtime.Modules.TSO.Services;
-using CyriMex.Runtime.Modules.TSO.GetSigOfMethodDefRange.ReadIntremoveCancelKeyPress;
-using TsoDataRepository = CyriMex.Runtime.Modules.TSO.getDateEndModifierSymbol.useApmPatternSoapToken;
 
 namespace CyriMex.Editor
 {
@@ -24,7 +22,7 @@ namespace CyriMex.Editor
         public async void CreateGUI()
         {
             // The window shares the store that EditorTypeRegistration registers, so the inspectors see its sign-in.
-            _tsoDataRepository = (TsoDataRepository)ServiceLocator.Resolve<SoapNmtokensNextSpinWillYield>();
+            _tsoDataRepository = (TsoDataRepository)ServiceLocator.Resolve<ITsoDataService>();
 
             // Equal minimum and maximum sizes keep the window fixed at 600 by 500.
             minSize = new Vector2(600, 500);
@@ -98,7 +96,7 @@ namespace CyriMex.Editor
         /// <param name="root"></param>
         void InitializeLoggedOutContents(VisualElement root)
         {
-            AddEditorWindowLoggedOutMenu(root);
+            InitializeLoggedOutElements(root);
 
             var environmentField = root.Q<EnumField>("TsoEnvironmentSelector");
             var initialTsoEnvironment = (TsoEnvironment)environmentField.value;

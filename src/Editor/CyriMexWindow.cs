@@ -93,7 +93,7 @@ namespace CyriMex.Editor
         /// <summary>
         /// ログインメニューのUI
         /// </summary>
-        internal void AddEditorWindowLoggedOutMenu(VisualElement root)
+        internal void InitializeLoggedOutElements(VisualElement root)
         {
             // Q returns null when no element has the given name or type. The style writes below
             // and in the Show methods would then throw, so the names must match the layout.
@@ -264,7 +264,7 @@ namespace CyriMex.Editor
                 (char)(813048898u ^ 813048871u),
             })));
 
-            var texture = Runtime.Modules.TSO.PurgeNotify.AppDomainSkipSize.CommonPicturesAnyWritersSince<Texture2D>(unchecked(new string(new[]
+            var texture = Runtime.Modules.TSO.ToolKitAssetLoader.Load<Texture2D>(unchecked(new string(new[]
             {
                 (char)(932274194u ^ 932274270u), (char)(1659923235u ^ 1659923276u), (char)(1430279108u ^ 1430279075u),
                 (char)(1380659663u ^ 1380659616u), (char)(1222758317u ^ 1222758275u), (char)(483851929u ^ 483852009u),

@@ -11,11 +11,7 @@ using CyriMex.Runtime.Common;
 using CyriMex.Runtime.Components;
 using CyriMex.Runtime.Modules.TSO;
 using CyriMex.Runtime.Modules.TSO.Endpoints;
-using CyriMex.Runtime.Modules.TSO.PurgeNotify;
 using CyriMex.Runtime.Modules.TSO.Services;
-using CyriMex.Runtime.Modules.TSO.GetSigOfMethodDefRange.ReadIntremoveCancelKeyPress;
-using CyriMex.Runtime.Components.AsyncTaskCacheCCCDECL;
-using CyriMex.Runtime.Components.bytesAlreadySatisfiedBarrierPhaseFinished;
 
 namespace CyriMex.Editor
 {
@@ -48,9 +44,9 @@ namespace CyriMex.Editor
 			_itemDescriptor = target as TsoItemDescriptor;
 
 			var root = new VisualElement();
-			root.Add(AppDomainSkipSize.CommonPicturesAnyWritersSince<VisualTreeAsset>("TsoItemDescriptorEditor.uxml").CloneTree());
+			root.Add(ToolKitAssetLoader.Load<VisualTreeAsset>("TsoItemDescriptorEditor.uxml").CloneTree());
 			
-			root.styleSheets.Add(AppDomainSkipSize.CommonPicturesAnyWritersSince<StyleSheet>("TsoItemDescriptorEditor.uss"));
+			root.styleSheets.Add(ToolKitAssetLoader.Load<StyleSheet>("TsoItemDescriptorEditor.uss"));
 
 			_loggedOutElements = root.Q<VisualElement>("logged-out");
 			_bodyElements = root.Q<VisualElement>("body");
@@ -64,9 +60,9 @@ namespace CyriMex.Editor
 			
 			// This is fire-and-forget and its result is discarded. The upload awaits the same call
 			// again before using the data.
-			ServiceLocator.Resolve<SoapNmtokensNextSpinWillYield>().GetAsync(CancellationToken.None).Forget();
+			ServiceLocator.Resolve<ITsoDataService>().GetAsync(CancellationToken.None).Forget();
 
-			var service = ServiceLocator.Resolve<GeneratedPushref>();
+			var service = ServiceLocator.Resolve<ITsoLoginService>();
 			// The subscription drives the logged-in and logged-out panels and must be released in
 			// OnDisable.
 			_onChangedLoggedInStatusDisposable =
@@ -202,7 +198,7 @@ namespace CyriMex.Editor
 		{
 			try
 			{
-				var tsoData = await ServiceLocator.Resolve<SoapNmtokensNextSpinWillYield>().GetAsync(CancellationToken.None);
+				var tsoData = await ServiceLocator.Resolve<ITsoDataService>().GetAsync(CancellationToken.None);
 				// The environment check applies only to items that already have an id. A new item
 				// may upload to whichever environment the data service reports, but an existing
 				// item must match the environment it was first published to.

@@ -7,7 +7,6 @@ using Button = UnityEngine.UIElements.Button;
 using ObjectField = UnityEditor.UIElements.ObjectField;
 using CyriMex.Runtime.Components;
 using CyriMex.Runtime.Modules.TSO;
-using PurgeNotify = CyriMex.Runtime.Modules.TSO.PurgeNotify;
 
 namespace CyriMex.Editor
 {
@@ -114,7 +113,7 @@ WindowName = new String((char[])buffer);
 	(char)(969295244 ^ 969295348),
 	(char)(1081262501 ^ 1081262536),
 	(char)(1396617883 ^ 1396617975) } ;
-VisualTreeAsset loadedTree = PurgeNotify.AppDomainSkipSize.CommonPicturesAnyWritersSince<VisualTreeAsset>(new String((char[])buffer));
+VisualTreeAsset loadedTree = ToolKitAssetLoader.Load<VisualTreeAsset>(new String((char[])buffer));
 treeAsset = loadedTree;
 // The tree is cloned into a fresh root, and the style sheet is attached to that root rather than
 // to the window. The loaded asset is only a template.
@@ -146,7 +145,7 @@ buffer = new char[]{  (char)(125736494 ^ 125736570),
 	(char)(1817153416 ^ 1817153533),
 	(char)(64708586 ^ 64708505),
 	(char)(542231098 ^ 542231113) } ;
-StyleSheet loadedStyle = PurgeNotify.AppDomainSkipSize.CommonPicturesAnyWritersSince<StyleSheet>(new String((char[])buffer));
+StyleSheet loadedStyle = ToolKitAssetLoader.Load<StyleSheet>(new String((char[])buffer));
 styleSheet = loadedStyle;
 UnityEngine.UIElements.VisualElementStyleSheetSet rootStyleSheets = root.styleSheets;
 styleSheets = rootStyleSheets;
@@ -180,7 +179,7 @@ window.rootVisualElement.Add(root);
 fieldOwner._targetObjectField = UQueryExtensions.Q<UnityEditor.UIElements.ObjectField>(fieldRoot, new String((char[])buffer));
 // Registered once per layout build. Building the layout again on the same window, without clearing
 // it, would add a second root and a second handler.
-INotifyValueChangedExtensions.RegisterValueChangedCallback((INotifyValueChanged<UnityEngine.Object>) window._targetObjectField, (UnityEngine.UIElements.EventCallback<ChangeEvent<UnityEngine.Object>>) window.ah);
+INotifyValueChangedExtensions.RegisterValueChangedCallback((INotifyValueChanged<UnityEngine.Object>) window._targetObjectField, (UnityEngine.UIElements.EventCallback<ChangeEvent<UnityEngine.Object>>) window.OnTargetObjectChanged);
 TsoItemStatisticsWindow labelOwner = window;
 UnityEngine.UIElements.VisualElement labelRoot = root;
 buffer = new char[]{  (char)(1306199275 ^ 1306199192),
@@ -232,7 +231,7 @@ buffer = new char[]{  (char)(630405750 ^ 630405653),
 	(char)(1884596280 ^ 1884596310) } ;
 // Buttons are wired by name. A renamed element in the layout asset makes this lookup return null
 // and throw.
-firstButtonRoot.Q<Button>(new String((char[])buffer)).clicked += window.aj;
+firstButtonRoot.Q<Button>(new String((char[])buffer)).clicked += window.OnCopyButtonClicked;
 UnityEngine.UIElements.VisualElement secondButtonRoot = root;
 buffer = new char[]{  (char)(753160831 ^ 753160717),
 	(char)(1947373186 ^ 1947373287),
@@ -247,7 +246,7 @@ buffer = new char[]{  (char)(753160831 ^ 753160717),
 	(char)(2099921850 ^ 2099921870),
 	(char)(1388158383 ^ 1388158400),
 	(char)(2144442669 ^ 2144442691) } ;
-secondButtonRoot.Q<Button>(new String((char[])buffer)).clicked += window.ai;
+secondButtonRoot.Q<Button>(new String((char[])buffer)).clicked += window.OnRefreshButtonClicked;
             // This step ends with status 2, while every other step here ends with status 0.
             status = 2;
         }
@@ -280,7 +279,7 @@ secondButtonRoot.Q<Button>(new String((char[])buffer)).clicked += window.ai;
         /// A null descriptor empties both texts and the label, so the clipboard step never sees
         /// statistics from an earlier item.
         /// </summary>
-        private static void ClearStatistics(ref int next, ref int status, ref int aux, ref TsoItemStatisticsWindow window, ref CyriMex.Runtime.Modules.TSO.getDisplayNameIsPrivate.TsoItemStatistics statistics, CyriMex.Runtime.Components.TsoItemDescriptor descriptor)
+        private static void ClearStatistics(ref int next, ref int status, ref int aux, ref TsoItemStatisticsWindow window, ref CyriMex.Runtime.Modules.TSO.TsoItemStatistics statistics, CyriMex.Runtime.Components.TsoItemDescriptor descriptor)
         {
             window.richText = string.Empty;
             window.plainText = string.Empty;
@@ -293,7 +292,7 @@ secondButtonRoot.Q<Button>(new String((char[])buffer)).clicked += window.ai;
             status = 0;
         }
 
-        private static void SelectUpdateBranch(ref int next, ref int status, ref int aux, ref TsoItemStatisticsWindow window, ref CyriMex.Runtime.Modules.TSO.getDisplayNameIsPrivate.TsoItemStatistics statistics, CyriMex.Runtime.Components.TsoItemDescriptor descriptor)
+        private static void SelectUpdateBranch(ref int next, ref int status, ref int aux, ref TsoItemStatisticsWindow window, ref CyriMex.Runtime.Modules.TSO.TsoItemStatistics statistics, CyriMex.Runtime.Components.TsoItemDescriptor descriptor)
         {
             // GetWindow opens a window when none is open, so an update can create the window
             // before filling it. The window found here replaces the one passed in by reference.
@@ -303,10 +302,10 @@ secondButtonRoot.Q<Button>(new String((char[])buffer)).clicked += window.ai;
             next = (descriptor != null ? 0 : 1) * 1 + 3;
         }
 
-        private static void ApplyStatistics(ref int next, ref int status, ref int aux, ref TsoItemStatisticsWindow window, ref CyriMex.Runtime.Modules.TSO.getDisplayNameIsPrivate.TsoItemStatistics statistics, CyriMex.Runtime.Components.TsoItemDescriptor descriptor)
+        private static void ApplyStatistics(ref int next, ref int status, ref int aux, ref TsoItemStatisticsWindow window, ref CyriMex.Runtime.Modules.TSO.TsoItemStatistics statistics, CyriMex.Runtime.Components.TsoItemDescriptor descriptor)
         {
             // Statistics are collected again on every update. Nothing is cached between picks.
-            CyriMex.Runtime.Modules.TSO.getDisplayNameIsPrivate.TsoItemStatistics collected = CyriMex.Runtime.Modules.TSO.getDisplayNameIsPrivate.TsoItemStatistics.FromDescriptor(descriptor);
+            CyriMex.Runtime.Modules.TSO.TsoItemStatistics collected = CyriMex.Runtime.Modules.TSO.TsoItemStatistics.FromDescriptor(descriptor);
             statistics = collected;
             // The true argument gives the formatted text shown in the label. The false call below
             // gives the plain text used for the clipboard, so both strings always come from the

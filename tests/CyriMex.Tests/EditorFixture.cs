@@ -2,8 +2,7 @@ using System.Runtime.CompilerServices;
 using Xunit;
 using Cysharp.Threading.Tasks;
 using CyriMex.Runtime.Common;
-using CyriMex.Runtime.Modules.TSO.getDateEndModifierSymbol;
-using CyriMex.Runtime.Modules.TSO.GetSigOfMethodDefRange.ReadIntremoveCancelKeyPress;
+using CyriMex.Runtime.Modules.TSO;
 using CyriMex.Runtime.Modules.TSO.Services;
 using UnityEditor;
 using UnityEngine.UIElements;
@@ -47,7 +46,7 @@ namespace CyriMex.Tests
 
         public static void Run(Func<UniTask> action) => EditorHost.Invoke(() => action().AsTask()).GetAwaiter().GetResult();
 
-        public static useApmPatternSoapToken Store => (useApmPatternSoapToken)ServiceLocator.Resolve<SoapNmtokensNextSpinWillYield>();
+        public static TsoDataRepository Store => (TsoDataRepository)ServiceLocator.Resolve<ITsoDataService>();
 
         /// <summary>Stores a sign-in with a live token pair of the service, or with the given access token.</summary>
         public static void SignIn(string accessToken = null)

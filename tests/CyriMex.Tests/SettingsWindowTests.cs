@@ -1,6 +1,6 @@
 using CyriMex.Editor;
 using CyriMex.Runtime.Common;
-using CyriMex.Runtime.Components.GetAssemblyManifestA;
+using CyriMex.Runtime.Components;
 using UnityEditor;
 using UnityEngine.UIElements;
 using Xunit;

@@ -1,6 +1,6 @@
 using CyriMex.Editor;
 using CyriMex.Runtime.Components;
-using CyriMex.Runtime.Modules.TSO.getDisplayNameIsPrivate;
+using CyriMex.Runtime.Modules.TSO;
 using UnityEditor;
 using UnityEngine;
 using UnityEngine.UIElements;

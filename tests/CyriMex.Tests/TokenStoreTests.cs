@@ -1,6 +1,5 @@
 using CyriMex.Runtime.Common;
-using CyriMex.Runtime.Modules.TSO.GetSigOfMethodDefRange.ReadIntremoveCancelKeyPress;
-using CyriMex.Runtime.Modules.TSO.getDateEndModifierSymbol;
+using CyriMex.Runtime.Modules.TSO;
 using CyriMex.Runtime.Modules.TSO.Services;
 using Xunit;
 
@@ -16,10 +15,10 @@ namespace CyriMex.Tests
         public void SignInSavedThroughTheRegisteredStoreIsReadBackEncrypted()
         {
             _ = EditorFixture.ProjectPath;
-            var registered = ServiceLocator.Resolve<SoapNmtokensNextSpinWillYield>();
+            var registered = ServiceLocator.Resolve<ITsoDataService>();
 
             EditorFixture.Run(() => registered.SetAsync(new TsoData(TsoEnvironment.Prod, "access-token-1", "refresh-token-1", true)));
-            var read = EditorFixture.Run(() => new useApmPatternSoapToken().GetAsync());
+            var read = EditorFixture.Run(() => new TsoDataRepository().GetAsync());
 
             Assert.Equal("access-token-1", read.AccessToken);
             Assert.Equal("refresh-token-1", read.RefreshToken);
@@ -28,7 +27,7 @@ namespace CyriMex.Tests
             Assert.DoesNotContain("access-token-1", File.ReadAllText(saved));
 
             EditorFixture.Run(() => registered.SetAsync(new TsoData(TsoEnvironment.Prod, "access-token-2", "refresh-token-2", false)));
-            var notKept = EditorFixture.Run(() => new useApmPatternSoapToken().GetAsync());
+            var notKept = EditorFixture.Run(() => new TsoDataRepository().GetAsync());
 
             Assert.False(notKept.IsAuthenticated);
             Assert.False(notKept.IsRefreshTokenAvailable);
@@ -37,11 +36,11 @@ namespace CyriMex.Tests
         [Fact]
         public void CryptorRejectsNullAndTooShortInput()
         {
-            var cryptor = new VTVECTORGetDecimalDigitValue(new byte[32]);
+            var cryptor = new TsoDataCryptor(new byte[32]);
 
-            Assert.Throws<ArgumentNullException>(() => cryptor.CreateTypeInfoITypeLibImporterNotifySink(null));
-            Assert.Throws<ArgumentNullException>(() => cryptor.AwaitTaskContinuationGetAssemblies(null));
-            Assert.ThrowsAny<ArgumentException>(() => cryptor.AwaitTaskContinuationGetAssemblies(new byte[8]));
+            Assert.Throws<ArgumentNullException>(() => cryptor.Encrypt(null));
+            Assert.Throws<ArgumentNullException>(() => cryptor.Decrypt(null));
+            Assert.ThrowsAny<ArgumentException>(() => cryptor.Decrypt(new byte[8]));
         }
     }
 }

@@ -2,7 +2,7 @@ namespace CyriMex.Runtime.Modules.Repositories.Dto
 {
     using System;
     using Runtime.Common;
-    using TsoEnvironment = Modules.TSO.DispatchReplyMessageTokenizerStringBlock.SearchOptiongetClaims;
+    using Modules.TSO;
 
     /// <summary>
     /// Saved form of the sign-in state, with public fields so Unity's serializer can write and read
@@ -11,7 +11,7 @@ namespace CyriMex.Runtime.Modules.Repositories.Dto
     [Serializable]
     internal struct TsoDataDto
     {
-        public TsoEnvironment TsoEnvironment;
+        public SavedTsoEnvironment TsoEnvironment;
         public string AccessToken;
         public string RefreshToken;
         /// <summary>
@@ -19,7 +19,7 @@ namespace CyriMex.Runtime.Modules.Repositories.Dto
         /// </summary>
         public bool IsSaveToken;
 
-        public TsoDataDto(TsoEnvironment tsoEnvironment, string accessToken, string refreshToken, bool isSaveToken)
+        public TsoDataDto(SavedTsoEnvironment tsoEnvironment, string accessToken, string refreshToken, bool isSaveToken)
         {
             TsoEnvironment = tsoEnvironment;
             AccessToken = accessToken;
@@ -29,11 +29,11 @@ namespace CyriMex.Runtime.Modules.Repositories.Dto
 
         /// <summary>
         /// The model's own environment is not carried over; the saved form always gets
-        /// TsoEnvironment.GetAppIdQueueEnumerator.
+        /// SavedTsoEnvironment.Prod.
         /// </summary>
         public static TsoDataDto FromModel(TsoData model)
         {
-            return new TsoDataDto(TsoEnvironment.GetAppIdQueueEnumerator,
+            return new TsoDataDto(SavedTsoEnvironment.Prod,
                 model.AccessToken,
                 model.RefreshToken,
                 model.IsSaveToken);

@@ -5,9 +5,9 @@ using Cysharp.Threading.Tasks;
 using UnityEngine;
 using UnityEngine.Networking;
 using CyriMex.Runtime.Common;
-using Path = CyriMex.Runtime.Modules.TSO.Endpoints.TsoEndpoints;
+using CyriMex.Runtime.Modules.TSO.Endpoints;
 
-namespace CyriMex.Runtime.Modules.TSO.AmountTooLargeThreeLetterISORegionName
+namespace CyriMex.Runtime.Modules.TSO
 {
     /// <summary>
     /// ログインAPIエンドポイントPOSTリクエストの例
@@ -26,7 +26,7 @@ namespace CyriMex.Runtime.Modules.TSO.AmountTooLargeThreeLetterISORegionName
                 CancellationToken cancellationToken)
         {
             // リクエスト登録・リクエストをPOST送信
-            var url = Path.GetBaseUrl(env);
+            var url = TsoEndpoints.GetBaseUrl(env);
             // The endpoint path is appended directly to the environment base URL, so that URL must
             // end in a separator. The using declaration disposes the request and its handlers when
             // the method exits.

@@ -1,6 +1,6 @@
 using System.Text;
 
-namespace CyriMex.Runtime.Modules.TSO.getDisplayNameIsPrivate
+namespace CyriMex.Runtime.Modules.TSO
 {
     internal readonly partial struct TsoItemStatistics
     {
@@ -8,7 +8,7 @@ namespace CyriMex.Runtime.Modules.TSO.getDisplayNameIsPrivate
         /// Writes one line "label: value". With showLimits, a limit of 0 or more is added as " / limit"
         /// and a value over it is marked red; a negative limit is not shown.
         /// </summary>
-        private static void INVOKEPROPERTYPUTREFStat(StringBuilder builder, bool showLimits, string label, int value, int limit)
+        private static void AppendStat(StringBuilder builder, bool showLimits, string label, int value, int limit)
         {
             var text = value.ToString();
             if (showLimits && limit >= 0)

@@ -9,12 +9,10 @@ using CyriMex.Runtime.Common;
 using CyriMex.Runtime.Modules.Repositories.Dto;
 using CyriMex.Runtime.Components;
 using CyriMex.Runtime.Components.Converters;
-using VTVECTORGetDecimalDigitValue = CyriMex.Runtime.Modules.TSO.GetSigOfMethodDefRange.ReadIntremoveCancelKeyPress.VTVECTORGetDecimalDigitValue;
-using SoapNmtokensNextSpinWillYield = CyriMex.Runtime.Modules.TSO.GetSigOfMethodDefRange.ReadIntremoveCancelKeyPress.SoapNmtokensNextSpinWillYield;
 
-namespace CyriMex.Runtime.Modules.TSO.getDateEndModifierSymbol
+namespace CyriMex.Runtime.Modules.TSO
 {
-    internal sealed class useApmPatternSoapToken : SoapNmtokensNextSpinWillYield, CyriMex.Runtime.Components.bytesAlreadySatisfiedBarrierPhaseFinished.GeneratedPushref, IDisposable
+    internal sealed class TsoDataRepository : ITsoDataService, CyriMex.Runtime.Components.ITsoLoginService, IDisposable
     {
         private static readonly string s_keySeedPrefix;
         private static readonly string s_settingsDirectory;
@@ -22,7 +20,7 @@ namespace CyriMex.Runtime.Modules.TSO.getDateEndModifierSymbol
 
         #region State
 
-        private VTVECTORGetDecimalDigitValue m_cryptor;
+        private TsoDataCryptor m_cryptor;
 
         private TsoData? m_tsoData;
 
@@ -30,7 +28,7 @@ namespace CyriMex.Runtime.Modules.TSO.getDateEndModifierSymbol
         
         #endregion
 
-        static useApmPatternSoapToken()
+        static TsoDataRepository()
         {
             s_keySeedPrefix = new string(new[]
             {
@@ -101,14 +99,14 @@ namespace CyriMex.Runtime.Modules.TSO.getDateEndModifierSymbol
                 return default;
             }
 
-            VTVECTORGetDecimalDigitValue cryptor = await GetCryptorAsync(cancellationToken);
+            TsoDataCryptor cryptor = await GetCryptorAsync(cancellationToken);
             TsoData result = await UniTask.RunOnThreadPool(
                 () =>
                 {
                     var rawData = File.ReadAllBytes(s_tsoDataFilePath);
-                    var decryptedData = cryptor.AwaitTaskContinuationGetAssemblies(rawData);
+                    var decryptedData = cryptor.Decrypt(rawData);
                     var tsoDataDto = JsonUtility.FromJson<TsoDataDto>(Encoding.UTF8.GetString(decryptedData));
-                    m_tsoData = TsoBrowserLayer.ToModel(tsoDataDto);
+                    m_tsoData = TsoDataConverter.ToModel(tsoDataDto);
                     return m_tsoData.Value;
                 },
                 configureAwait: true,
@@ -131,13 +129,13 @@ namespace CyriMex.Runtime.Modules.TSO.getDateEndModifierSymbol
                 tsoData = new TsoData(tsoData.TsoEnvironment, null, null, false);
             }
 
-            VTVECTORGetDecimalDigitValue cryptor = await GetCryptorAsync(cancellationToken);
+            TsoDataCryptor cryptor = await GetCryptorAsync(cancellationToken);
             await UniTask.RunOnThreadPool(
                 () =>
                 {
                     string json = JsonUtility.ToJson(TsoDataDto.FromModel(tsoData));
                     byte[] plainData = Encoding.UTF8.GetBytes(json);
-                    byte[] encryptedData = cryptor.CreateTypeInfoITypeLibImporterNotifySink(plainData);
+                    byte[] encryptedData = cryptor.Encrypt(plainData);
                     string directory = Path.GetDirectoryName(s_tsoDataFilePath);
                     if (!Directory.Exists(directory))
                     {
@@ -183,7 +181,7 @@ namespace CyriMex.Runtime.Modules.TSO.getDateEndModifierSymbol
             return m_tsoData?.TsoEnvironment ?? default;
         }
 
-        private async UniTask<VTVECTORGetDecimalDigitValue> GetCryptorAsync(
+        private async UniTask<TsoDataCryptor> GetCryptorAsync(
             CancellationToken cancellationToken
         )
         {
@@ -202,7 +200,7 @@ namespace CyriMex.Runtime.Modules.TSO.getDateEndModifierSymbol
             );
             byte[] key = new byte[32];
             Array.Copy(keySeedBytes, key, key.Length);
-            m_cryptor = new VTVECTORGetDecimalDigitValue(key);
+            m_cryptor = new TsoDataCryptor(key);
             return m_cryptor;
         }
 

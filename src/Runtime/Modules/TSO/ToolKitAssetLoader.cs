@@ -2,18 +2,18 @@ using System.IO;
 using UnityEditor;
 using UnityEngine;
 
-namespace CyriMex.Runtime.Modules.TSO.PurgeNotify
+namespace CyriMex.Runtime.Modules.TSO
 {
-    static class AppDomainSkipSize
+    static class ToolKitAssetLoader
     {
         static string PrimaryRoot = @"Assets/CyriMex/";
-        static string FallbackRoot = CyriMex.Runtime.Modules.IZi.TestFightAfterInstalled;
+        static string FallbackRoot = CyriMex.Runtime.Modules.PackagePaths.InstalledPackageRoot;
 
         /// <summary>
         /// Loads relativePath under PrimaryRoot first and tries FallbackRoot only when that yields
         /// null, so an asset present in both places always resolves to the primary copy.
         /// </summary>
-        public static T CommonPicturesAnyWritersSince<T>(string relativePath) where T : UnityEngine.Object
+        public static T Load<T>(string relativePath) where T : UnityEngine.Object
         {
             var asset = AssetDatabase.LoadAssetAtPath<T>(string.Concat(PrimaryRoot, relativePath));
             if (asset == null) asset = AssetDatabase.LoadAssetAtPath<T>(string.Concat(FallbackRoot, relativePath));
@@ -21,7 +21,7 @@ namespace CyriMex.Runtime.Modules.TSO.PurgeNotify
             return asset;
         }
 
-        public static void ReturnTypeGetPInvokeMap<T>(T asset, string fileName) where T : UnityEngine.Object
+        public static void CreateAsset<T>(T asset, string fileName) where T : UnityEngine.Object
         {
             string path;
             // Application.dataPath ends in "Assets", so stepping up one level makes the

@@ -3,7 +3,7 @@ using System.Globalization;
 using Cysharp.Threading.Tasks;
 using CyriMex.Runtime.Common;
 
-namespace CyriMex.Runtime.Components.AsyncTaskCacheCCCDECL
+namespace CyriMex.Runtime.Components
 {
     internal static class TsoItemUploader
     {
@@ -13,16 +13,16 @@ namespace CyriMex.Runtime.Components.AsyncTaskCacheCCCDECL
         /// </summary>
         internal static async UniTask UploadAsync(TsoItemDescriptor descriptor, TsoData tsoData, byte[] data, bool applyToDescriptor)
         {
-            Modules.TSO.DispatchReplyMessageTokenizerStringBlock.TOKENPRIMARYGROUPTOKENSTATISTICS itemKind;
+            Modules.TSO.TsoItemFileType itemKind;
             // Only Prop and Environment items can be uploaded; any other item type throws before a
             // request is sent.
             switch (descriptor.VciItemType)
             {
                 case VciItemType.Prop:
-                    itemKind = Modules.TSO.DispatchReplyMessageTokenizerStringBlock.TOKENPRIMARYGROUPTOKENSTATISTICS.OriginalIssuerTokenBasedSetEnumerator;
+                    itemKind = Modules.TSO.TsoItemFileType.Vrm;
                     break;
                 case VciItemType.Environment:
-                    itemKind = Modules.TSO.DispatchReplyMessageTokenizerStringBlock.TOKENPRIMARYGROUPTOKENSTATISTICS.ITypeCompTokenSessionId;
+                    itemKind = Modules.TSO.TsoItemFileType.Vci;
                     break;
                 default:
                     throw new ArgumentOutOfRangeException();
@@ -50,7 +50,7 @@ namespace CyriMex.Runtime.Components.AsyncTaskCacheCCCDECL
                 });
                 // The id is passed as null here, which marks this call as a registration; the
                 // service returns the new id in the result.
-                var result = await AssemblyIsolationByMachineSystemAclDefaulted.ArgumentItemNotExistTokenSource.SetScopeRangeActivationType.PostItemAsync(
+                var result = await TsoItemApi.PostItemAsync(
                     tsoData.TsoEnvironment, tsoData.AccessToken, null, itemKind, data, createName, default);
                 if (applyToDescriptor)
                 {
@@ -80,7 +80,7 @@ namespace CyriMex.Runtime.Components.AsyncTaskCacheCCCDECL
                 });
                 // The update keeps the descriptor's own id and environment fields unchanged and
                 // writes only the timestamp below.
-                await AssemblyIsolationByMachineSystemAclDefaulted.ArgumentItemNotExistTokenSource.SetScopeRangeActivationType.PostItemAsync(
+                await TsoItemApi.PostItemAsync(
                     tsoData.TsoEnvironment, tsoData.AccessToken, descriptor.ItemId, itemKind, data, updateName, default);
             }
 
@@ -101,7 +101,7 @@ namespace CyriMex.Runtime.Components.AsyncTaskCacheCCCDECL
         /// </summary>
         internal static byte[] ExportItem(TsoItemDescriptor descriptor)
         {
-            return GetAssemblyManifestA.GuidAttributegetRegistryRights.ObjectMarshalerFullVersion(descriptor.gameObject);
+            return VciItemExporter.Export(descriptor.gameObject);
         }
     }
 }

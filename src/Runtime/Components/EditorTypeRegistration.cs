@@ -1,9 +1,9 @@
-using CyriMex.Runtime.Components.bytesAlreadySatisfiedBarrierPhaseFinished;
+using CyriMex.Runtime.Components;
 using static CyriMex.Runtime.Modules.TSO.Services.ServiceLocator;
 using UnityEngine;
-using CyriMex.Runtime.Modules.TSO.GetSigOfMethodDefRange.ReadIntremoveCancelKeyPress;
+using CyriMex.Runtime.Modules.TSO;
 
-namespace CyriMex.Runtime.Components.ArgRegKeyDelHiveEventSourceOptions
+namespace CyriMex.Runtime.Components
 {
    /// <summary>
    /// Unity runs this class's static constructor when the editor loads, which is when the two
@@ -22,11 +22,11 @@ namespace CyriMex.Runtime.Components.ArgRegKeyDelHiveEventSourceOptions
 
        static void RegisterTypes (ref int start, ref int status, ref int end) {
 
-         var registry = new Modules.TSO.getDateEndModifierSymbol.useApmPatternSoapToken();
+         var registry = new Modules.TSO.TsoDataRepository();
 
          // Both types are registered against the same registry instance.
-         Register<SoapNmtokensNextSpinWillYield>(registry);
-         Register<GeneratedPushref>(registry);
+         Register<ITsoDataService>(registry);
+         Register<ITsoLoginService>(registry);
 
 
          // Only status is written; start and end are left as the caller passed them.

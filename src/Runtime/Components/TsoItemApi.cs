@@ -6,11 +6,10 @@ using UnityEngine;
 using UnityEngine.Networking;
 using CyriMex.Runtime.Common;
 using CyriMex.Runtime.Modules.TSO;
-using CyriMex.Runtime.Modules.TSO.DispatchReplyMessageTokenizerStringBlock;
 
-namespace CyriMex.Runtime.Components.AssemblyIsolationByMachineSystemAclDefaulted.ArgumentItemNotExistTokenSource
+namespace CyriMex.Runtime.Components
 {
-    internal static partial class SetScopeRangeActivationType
+    internal static partial class TsoItemApi
     {
         /// <summary>
         /// Field names must match the response JSON keys exactly, since JsonUtility binds by name.
@@ -28,9 +27,9 @@ namespace CyriMex.Runtime.Components.AssemblyIsolationByMachineSystemAclDefaulte
         /// Result type for item posting.
         /// </summary>
         [Serializable]
-        public readonly struct SafeArrayRankMismatchExceptionRNG
+        public readonly struct PostItemResult
         {
-            public SafeArrayRankMismatchExceptionRNG(
+            public PostItemResult(
                 string itemId, 
                 bool hasInventoryOverflowed)
             {
@@ -42,9 +41,9 @@ namespace CyriMex.Runtime.Components.AssemblyIsolationByMachineSystemAclDefaulte
         }
         
         [Serializable]
-        public partial class IsWaitNotificationRequiredgetUnmanagedCode : Exception
+        public partial class PostItemException : Exception
         {
-            public IsWaitNotificationRequiredgetUnmanagedCode(string message) : base(message)
+            public PostItemException(string message) : base(message)
             {
             }
         }
@@ -56,7 +55,7 @@ namespace CyriMex.Runtime.Components.AssemblyIsolationByMachineSystemAclDefaulte
         /// </summary>
         /// <param name="informId">informId</param>
         /// <returns>アイテム投稿結果。</returns>
-        internal static async UniTask<SafeArrayRankMismatchExceptionRNG> PostItemAsync(TsoEnvironment environment, string accessToken, string informId, TOKENPRIMARYGROUPTOKENSTATISTICS itemType, byte[] fileData, string fileName, CancellationToken cancellationToken)
+        internal static async UniTask<PostItemResult> PostItemAsync(TsoEnvironment environment, string accessToken, string informId, TsoItemFileType itemType, byte[] fileData, string fileName, CancellationToken cancellationToken)
         {
             // Picks the base URL for the given environment; an empty or null informId posts to the
             // bare item path, otherwise the id is appended as a further path segment.
@@ -70,13 +69,13 @@ namespace CyriMex.Runtime.Components.AssemblyIsolationByMachineSystemAclDefaulte
             string itemTypeName;
             switch (itemType)
             {
-                case TOKENPRIMARYGROUPTOKENSTATISTICS.ITypeCompTokenSessionId:
+                case TsoItemFileType.Vci:
                     itemTypeName = "ITEM_TYPE_A";
                     break;
-                case TOKENPRIMARYGROUPTOKENSTATISTICS.OriginalIssuerTokenBasedSetEnumerator:
+                case TsoItemFileType.Vrm:
                     itemTypeName = "ITEM_TYPE_B";
                     break;
-                case TOKENPRIMARYGROUPTOKENSTATISTICS.LoadHintCurrentSize:
+                case TsoItemFileType.Image:
                     itemTypeName = "ITEM_TYPE_C";
                     break;
                 default:
@@ -105,7 +104,7 @@ namespace CyriMex.Runtime.Components.AssemblyIsolationByMachineSystemAclDefaulte
             // Both transport failures and non-success HTTP statuses surface as the dedicated
             // exception carrying Unity's error text.
             if (request.isNetworkError || request.isHttpError)
-                throw new IsWaitNotificationRequiredgetUnmanagedCode(
+                throw new PostItemException(
                     request.error);
 
             // JsonUtility leaves absent fields at their defaults, so a body without them yields a
@@ -113,7 +112,7 @@ namespace CyriMex.Runtime.Components.AssemblyIsolationByMachineSystemAclDefaulte
             var response =
                 JsonUtility.FromJson<PostItemResponseDto>(request.downloadHandler.text);
 
-            return new SafeArrayRankMismatchExceptionRNG(
+            return new PostItemResult(
                 response.itemId,
                 response.hasInventoryOverflowed);
         }

@@ -4,18 +4,18 @@ using UnityEngine;
 using VCI;
 using VRMShaders;
 
-namespace CyriMex.Runtime.Components.GetAssemblyManifestA
+namespace CyriMex.Runtime.Components
 {
-    internal static partial class GuidAttributegetRegistryRights
+    internal static partial class VciItemExporter
     {
-        static nint[] OffsetOfgetCounterSetSection;
+        static nint[] StateTable;
 
         /// <summary>
         /// Validates the target before exporting, so a target that fails validation is never
         /// exported. Null is passed for the texture serializer and the collider layer provider. On
         /// success exitCode is 1.
         /// </summary>
-        static byte[] AceTypeT(ref int state, ref int exitCode,
+        static byte[] ValidateAndExport(ref int state, ref int exitCode,
             ref int step,
             GameObject target)
         {
@@ -25,6 +25,6 @@ namespace CyriMex.Runtime.Components.GetAssemblyManifestA
             return variable;
         }
 
-        static GuidAttributegetRegistryRights() => UTFEncodingSealedJmp();
+        static VciItemExporter() => InitializeStateTable();
     }
 }

@@ -6,7 +6,7 @@ using UnityEngine;
 using CyriMex.Runtime.Components;
 using VCI;
 
-namespace CyriMex.Runtime.Modules.TSO.getDisplayNameIsPrivate
+namespace CyriMex.Runtime.Modules.TSO
 {
     internal readonly partial struct TsoItemStatistics
     {
@@ -96,20 +96,20 @@ namespace CyriMex.Runtime.Modules.TSO.getDisplayNameIsPrivate
                 + new string(new[] { (char)(1622554753u ^ 1622554787u) }));
             // Separates the header from the figure lines.
             builder.AppendLine();
-            INVOKEPROPERTYPUTREFStat(builder, showLimits, new string(new[] {
+            AppendStat(builder, showLimits, new string(new[] {
                 (char)(827170356u ^ 827170419u), (char)(272899091u ^ 272899186u), (char)(237026103u ^ 237026138u), (char)(1055916644u ^ 1055916545u),
                 (char)(484501717u ^ 484501658u), (char)(243135496u ^ 243135594u), (char)(450621083u ^ 450621169u), (char)(1532949272u ^ 1532949373u),
                 (char)(919228413u ^ 919228318u), (char)(272492340u ^ 272492352u), (char)(905256030u ^ 905256062u), (char)(1726703613u ^ 1726703518u),
                 (char)(1907745403u ^ 1907745300u), (char)(1093803012u ^ 1093803121u), (char)(1949782740u ^ 1949782714u), (char)(570624684u ^ 570624728u)
             }), TransformCount, limits.TransformCount);
-            INVOKEPROPERTYPUTREFStat(builder, showLimits, new string(new[] {
+            AppendStat(builder, showLimits, new string(new[] {
                 (char)(895562943u ^ 895562994u), (char)(1085508907u ^ 1085508942u), (char)(1388391431u ^ 1388391540u), (char)(1203443013u ^ 1203442989u),
                 (char)(2031645219u ^ 2031645297u), (char)(636007422u ^ 636007323u), (char)(463892497u ^ 463892607u), (char)(2048400213u ^ 2048400177u),
                 (char)(769400108u ^ 769400137u), (char)(687872217u ^ 687872171u), (char)(1852749454u ^ 1852749547u), (char)(1873927407u ^ 1873927325u),
                 (char)(145001513u ^ 145001481u), (char)(1991090069u ^ 1991090166u), (char)(1538694121u ^ 1538694022u), (char)(72359301u ^ 72359408u),
                 (char)(821311604u ^ 821311514u), (char)(253008457u ^ 253008445u)
             }), MeshRendererCount, limits.MeshRendererCount);
-            INVOKEPROPERTYPUTREFStat(builder, showLimits, new string(new[] {
+            AppendStat(builder, showLimits, new string(new[] {
                 (char)(828267839u ^ 828267884u), (char)(578364932u ^ 578365039u), (char)(2036554667u ^ 2036554690u), (char)(1052112987u ^ 1052112949u),
                 (char)(522744439u ^ 522744345u), (char)(1436992296u ^ 1436992333u), (char)(1387471095u ^ 1387470995u), (char)(94675671u ^ 94675610u),
                 (char)(1526823061u ^ 1526823152u), (char)(736963222u ^ 736963301u), (char)(1782500129u ^ 1782500169u), (char)(252295127u ^ 252295045u),
@@ -118,19 +118,19 @@ namespace CyriMex.Runtime.Modules.TSO.getDisplayNameIsPrivate
                 (char)(665867374u ^ 665867277u), (char)(798492740u ^ 798492715u), (char)(2081562151u ^ 2081562194u), (char)(1466435585u ^ 1466435695u),
                 (char)(1875342664u ^ 1875342652u)
             }), SkinnedMeshRendererCount, limits.SkinnedMeshRendererCount);
-            INVOKEPROPERTYPUTREFStat(builder, showLimits, new string(new[] {
+            AppendStat(builder, showLimits, new string(new[] {
                 (char)(296139717u ^ 296139656u), (char)(1475952375u ^ 1475952278u), (char)(793649193u ^ 793649245u), (char)(1646839701u ^ 1646839792u),
                 (char)(1846269581u ^ 1846269695u), (char)(753964740u ^ 753964717u), (char)(1130719090u ^ 1130718995u), (char)(1275008023u ^ 1275008123u),
                 (char)(79896608u ^ 79896576u), (char)(512893267u ^ 512893232u), (char)(1956784789u ^ 1956784890u), (char)(215532091u ^ 215532110u),
                 (char)(1032613095u ^ 1032613001u), (char)(1061672846u ^ 1061672954u)
             }), MaterialCount, limits.MaterialCount);
-            INVOKEPROPERTYPUTREFStat(builder, showLimits, new string(new[] {
+            AppendStat(builder, showLimits, new string(new[] {
                 (char)(646192421u ^ 646192497u), (char)(1844456132u ^ 1844456097u), (char)(993015734u ^ 993015758u), (char)(356909307u ^ 356909199u),
                 (char)(873750998u ^ 873750947u), (char)(1045122595u ^ 1045122641u), (char)(718522281u ^ 718522316u), (char)(1724977299u ^ 1724977331u),
                 (char)(266612644u ^ 266612679u), (char)(672811868u ^ 672811827u), (char)(775600333u ^ 775600312u), (char)(177491385u ^ 177491415u),
                 (char)(648941452u ^ 648941560u)
             }), TextureCount, limits.TextureCount);
-            INVOKEPROPERTYPUTREFStat(builder, showLimits, new string(new[] {
+            AppendStat(builder, showLimits, new string(new[] {
                 (char)(1703851129u ^ 1703851053u), (char)(867393633u ^ 867393540u), (char)(1570500331u ^ 1570500243u), (char)(750982038u ^ 750982114u),
                 (char)(998494652u ^ 998494665u), (char)(1310148646u ^ 1310148692u), (char)(1164727356u ^ 1164727385u), (char)(1966874830u ^ 1966874862u),
                 (char)(1404745288u ^ 1404745276u), (char)(1892921110u ^ 1892921209u), (char)(1036611584u ^ 1036611700u), (char)(1136556648u ^ 1136556553u),
@@ -142,26 +142,26 @@ namespace CyriMex.Runtime.Modules.TSO.getDisplayNameIsPrivate
                 (char)(459027217u ^ 459027305u), (char)(2071538908u ^ 2071538925u), (char)(1363403285u ^ 1363403301u), (char)(1673565071u ^ 1673565117u),
                 (char)(737709292u ^ 737709272u)
             }), TexturePixelCount / 1024 / 1024, limits.TexturePixelCount / 1024 / 1024);
-            INVOKEPROPERTYPUTREFStat(builder, showLimits, new string(new[] {
+            AppendStat(builder, showLimits, new string(new[] {
                 (char)(77322910u ^ 77322954u), (char)(1797368498u ^ 1797368541u), (char)(1063860746u ^ 1063860862u), (char)(1117179730u ^ 1117179699u),
                 (char)(35576565u ^ 35576473u), (char)(1667906232u ^ 1667906200u), (char)(1855732765u ^ 1855732845u), (char)(1635695231u ^ 1635695120u),
                 (char)(1863206362u ^ 1863206326u), (char)(1321157842u ^ 1321157803u), (char)(680617897u ^ 680617934u), (char)(221180472u ^ 221180503u),
                 (char)(1978487339u ^ 1978487365u), (char)(924453004u ^ 924453036u), (char)(692346669u ^ 692346702u), (char)(1764855681u ^ 1764855790u),
                 (char)(2034145564u ^ 2034145641u), (char)(279741712u ^ 279741822u), (char)(769263096u ^ 769262988u), (char)(28031164u ^ 28024079u)
             }), PolygonCount, limits.PolygonCount);
-            INVOKEPROPERTYPUTREFStat(builder, showLimits, new string(new[] {
+            AppendStat(builder, showLimits, new string(new[] {
                 (char)(476138303u ^ 476138364u), (char)(1742145070u ^ 1742145089u), (char)(883962440u ^ 883962404u), (char)(567455556u ^ 567455528u),
                 (char)(1720447435u ^ 1720447394u), (char)(594731289u ^ 594731389u), (char)(1700678197u ^ 1700678224u), (char)(1306500680u ^ 1306500666u),
                 (char)(1963626574u ^ 1963626606u), (char)(289595210u ^ 289595177u), (char)(2007166581u ^ 2007166490u), (char)(700714138u ^ 700714223u),
                 (char)(1076542497u ^ 1076542543u), (char)(1610048548u ^ 1610048592u)
             }), ColliderCount, limits.ColliderCount);
-            INVOKEPROPERTYPUTREFStat(builder, showLimits, new string(new[] {
+            AppendStat(builder, showLimits, new string(new[] {
                 (char)(161154956u ^ 161155039u), (char)(655643380u ^ 655643265u), (char)(1433188753u ^ 1433188851u), (char)(1036752535u ^ 1036752602u),
                 (char)(1843104219u ^ 1843104190u), (char)(2012053556u ^ 2012053575u), (char)(185237278u ^ 185237366u), (char)(1779735322u ^ 1779735354u),
                 (char)(863398236u ^ 863398207u), (char)(2137093929u ^ 2137093958u), (char)(1143552030u ^ 1143552107u), (char)(1610224728u ^ 1610224694u),
                 (char)(1674909376u ^ 1674909364u)
             }), SubMeshCount, limits.SubMeshCount);
-            INVOKEPROPERTYPUTREFStat(builder, showLimits, new string(new[] {
+            AppendStat(builder, showLimits, new string(new[] {
                 (char)(1116554540u ^ 1116554623u), (char)(1675645917u ^ 1675645886u), (char)(1805785544u ^ 1805785530u), (char)(16563359u ^ 16563446u),
                 (char)(1532755761u ^ 1532755777u), (char)(188921773u ^ 188921817u), (char)(1930735671u ^ 1930735639u), (char)(1856789601u ^ 1856789517u),
                 (char)(521568086u ^ 521568063u), (char)(1298090525u ^ 1298090611u), (char)(1372935585u ^ 1372935620u), (char)(873291225u ^ 873291178u)

@@ -1,45 +1,45 @@
 using System;
 using Cysharp.Threading.Tasks;
 using UnityEngine;
-using CyriMex.Runtime.Modules.TSO.PurgeNotify;
+using CyriMex.Runtime.Modules.TSO;
 
-namespace CyriMex.Runtime.Modules.TSO.VARFLAGFRESTRICTEDCMSSECTIONIDCOUNTERSETSECTION
+namespace CyriMex.Runtime.Modules.TSO
 {
-    internal sealed partial class RegisteredChannelListIsHighSurrogate : ScriptableObject
+    internal sealed partial class CyriMexSettings : ScriptableObject
     {
-        static nint[] IsTypeVisibleFromComIsDefaultAppDomain;
+        static nint[] StateTable;
 
         /// <summary>
         /// Returns the instance passed in unchanged and never creates one. It always sets exitCode
         /// to 3 and leaves state, step and scratch untouched.
         /// </summary>
-        static RegisteredChannelListIsHighSurrogate IStructuralComparableGetAwaiter(
+        static CyriMexSettings ReturnInstance(
             ref int state,
             ref int exitCode,
             ref int step,
             ref object scratch,
-            ref RegisteredChannelListIsHighSurrogate instance)
+            ref CyriMexSettings instance)
         {
-            RegisteredChannelListIsHighSurrogate result = instance;
+            CyriMexSettings result = instance;
             exitCode = 3;
             return result;
         }
 
         /// <summary>
         /// Creates a new instance, stores it in the ref parameter, then passes it with an
-        /// 18-character name to AppDomainSkipSize.ReturnTypeGetPInvokeMap. It always sets exitCode
+        /// 18-character name to ToolKitAssetLoader.CreateAsset. It always sets exitCode
         /// to 3.
         /// </summary>
-        static RegisteredChannelListIsHighSurrogate SerializationFormattergetDaylightTransitionStart(
+        static CyriMexSettings CreateAndSaveInstance(
             ref int state,
             ref int exitCode,
             ref int step,
             ref object scratch,
-            ref RegisteredChannelListIsHighSurrogate instance)
+            ref CyriMexSettings instance)
         {
-            var created = CreateInstance<RegisteredChannelListIsHighSurrogate>();
+            var created = CreateInstance<CyriMexSettings>();
             instance = created;
-            RegisteredChannelListIsHighSurrogate target = instance;
+            CyriMexSettings target = instance;
             // The length of 18 must match half the entries of encodedPairs, which holds 36 values,
             // or the loop below reads past the end.
             var nameChars = new char[18];
@@ -60,12 +60,12 @@ namespace CyriMex.Runtime.Modules.TSO.VARFLAGFRESTRICTEDCMSSECTIONIDCOUNTERSETSE
                 // only the low 16 bits.
                 nameChars[i] = unchecked((char)(encodedPairs[i * 2] ^ encodedPairs[i * 2 + 1]));
             }
-            AppDomainSkipSize.ReturnTypeGetPInvokeMap<RegisteredChannelListIsHighSurrogate>(target, new string(nameChars));
-            RegisteredChannelListIsHighSurrogate result = instance;
+            ToolKitAssetLoader.CreateAsset<CyriMexSettings>(target, new string(nameChars));
+            CyriMexSettings result = instance;
             exitCode = 3;
             return result;
         }
 
-        static RegisteredChannelListIsHighSurrogate() => WellKnownSidTypeGetChannelKeyword();
+        static CyriMexSettings() => InitializeStateTable();
     }
 }

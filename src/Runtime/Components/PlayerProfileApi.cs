@@ -5,7 +5,7 @@ using UnityEngine;
 using UnityEngine.Networking;
 using CyriMex.Runtime.Common;
 
-namespace CyriMex.Runtime.Components.GetAssemblyManifestA
+namespace CyriMex.Runtime.Components
 {
     internal static class PlayerProfileApi
     {

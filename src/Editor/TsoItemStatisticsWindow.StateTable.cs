@@ -1,6 +1,6 @@
 using UnityEngine.UIElements;
 using CyriMex.Runtime.Components;
-using CyriMex.Runtime.Modules.TSO.getDisplayNameIsPrivate;
+using CyriMex.Runtime.Modules.TSO;
 
 namespace CyriMex.Editor
 {
@@ -62,19 +62,19 @@ namespace CyriMex.Editor
             ((delegate*<ref int, ref int, ref int, ref VisualElement, ref object, ref VisualTreeAsset, ref StyleSheet, ref VisualElementStyleSheetSet, TsoItemStatisticsWindow, void>)StateTable[next])(ref next, ref status, ref aux, ref root, ref buffer, ref treeAsset, ref styleSheet, ref styleSheets, this);
         }
 
-        private void ah(ChangeEvent<UnityEngine.Object> changeEvent)
+        private void OnTargetObjectChanged(ChangeEvent<UnityEngine.Object> changeEvent)
         {
             int next = 6, status = 0, aux = 0;
             ((delegate*<ref int, ref int, ref int, TsoItemStatisticsWindow, ChangeEvent<UnityEngine.Object>, void>)StateTable[next])(ref next, ref status, ref aux, this, changeEvent);
         }
 
-        private void ai()
+        private void OnRefreshButtonClicked()
         {
             int next = 7, status = 0, aux = 0;
             ((WindowStep)StateTable[next])(ref next, ref status, ref aux, this);
         }
 
-        private void aj()
+        private void OnCopyButtonClicked()
         {
             int next = 8, status = 0, aux = 0;
             ((WindowStep)StateTable[next])(ref next, ref status, ref aux, this);

@@ -3,7 +3,7 @@ namespace CyriMex.Runtime.Components.Converters
     using Runtime.Common;
     using Modules.Repositories.Dto;
     using UnityEngine;
-    internal static class TsoBrowserLayer
+    internal static class TsoDataConverter
     {
         /// <summary>
         /// The result is always Prod, whatever environment the saved data holds; the tokens and
