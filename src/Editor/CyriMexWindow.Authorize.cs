@@ -1,3 +1,12 @@
+using System.Threading;
+using System.Threading.Tasks;
+using Cysharp.Threading.Tasks;
+using UnityEngine;
+using CyriMex.Runtime.Common;
+using CyriMex.Runtime.Components;
+using CyriMex.Runtime.Components.Authentication;
+using CyriMex.Runtime.Modules.TSO;
+
 namespace CyriMex.Editor
 {
     internal sealed partial class CyriMexWindow : UnityEditor.EditorWindow
@@ -6,36 +15,35 @@ namespace CyriMex.Editor
         /// Exchanges the authorization code for tokens and stores the resulting session. Returns
         /// default without any service call or storage when no client parameters are supplied.
         /// </summary>
-        private async Cysharp.Threading.Tasks.UniTask<global::CyriMex.Runtime.Common.TsoData> AuthorizeAsync(System.Nullable<global::CyriMex.Runtime.Components.Authentication.TsoClientSettings> clientParams, string codeState, System.Threading.CancellationToken ct)
+        private async UniTask<TsoData> AuthorizeAsync(TsoClientSettings? clientParams, string codeState, CancellationToken ct)
         {
             if (!clientParams.HasValue)
             {
                 return default;
             }
 
-            var accessTokenResponse = await global::CyriMex.Runtime.Modules.TSO.OAuthTokenClient.RequestTokenAsync(clientParams.Value.Environment, clientParams.Value, codeState, null, null, global::CyriMex.Runtime.Modules.TSO.OAuthTokenClient.RedirectUri, ct);
+            var accessTokenResponse = await OAuthTokenClient.RequestTokenAsync(clientParams.Value.Environment, clientParams.Value, codeState, null, null, OAuthTokenClient.RedirectUri, ct);
 
-            var parameters = clientParams.Value;
             // The toggle value is captured at sign-in time, so the stored session records whether
             // tokens should be remembered.
-            var user = new global::CyriMex.Runtime.Common.TsoData(parameters.Environment, accessTokenResponse.AccessToken, accessTokenResponse.RefreshToken, _isSaveTsoTokenToggle.value);
+            var tsoData = new TsoData(clientParams.Value.Environment, accessTokenResponse.AccessToken, accessTokenResponse.RefreshToken, _isSaveTsoTokenToggle.value);
 
             // The session is persisted before it is returned; a failure or cancellation here
-            // propagates and no user is returned.
-            await _tsoDataRepository.SetAsync(user, ct);
-            return user;
+            // propagates and no session is returned.
+            await _tsoDataRepository.SetAsync(tsoData, ct);
+            return tsoData;
         }
 
-        private async System.Threading.Tasks.Task<(global::CyriMex.Runtime.Components.PlayerProfileApi.Profile textMenu, UnityEngine.Texture2D contentTexture)> LoadContentAsync(global::CyriMex.Runtime.Common.TsoData tsoData, System.Threading.CancellationToken ct)
+        private async Task<(PlayerProfileApi.Profile profile, Texture2D defaultTexture)> LoadContentAsync(TsoData tsoData, CancellationToken ct)
         {
-            // The asset load runs on the thread pool to keep the editor responsive.
-            var assetLoad = await Cysharp.Threading.Tasks.UniTask.RunOnThreadPool(() => global::CyriMex.Runtime.Components.PlayerProfileApi.GetProfileAsync(tsoData.TsoEnvironment, tsoData.AccessToken, ct));
+            // The profile request runs on the thread pool to keep the editor responsive.
+            var profile = await UniTask.RunOnThreadPool(() => PlayerProfileApi.GetProfileAsync(tsoData.TsoEnvironment, tsoData.AccessToken, ct));
 
             // Cancellation is checked again after returning, before the texture load uses the
             // result.
             ct.ThrowIfCancellationRequested();
 
-            var defaultTexture = global::CyriMex.Runtime.Modules.TSO.ToolKitAssetLoader.Load<UnityEngine.Texture2D>(new string(new[]
+            var defaultTexture = ToolKitAssetLoader.Load<Texture2D>(new string(new[]
             {
                 (char)(898176370u ^ 898176310u),
                 (char)(1377585190u ^ 1377585219u),
@@ -53,7 +61,7 @@ namespace CyriMex.Editor
                 (char)(1424864073u ^ 1424864039u),
                 (char)(209836264u ^ 209836175u),
             }));
-            return (assetLoad, defaultTexture);
+            return (profile, defaultTexture);
         }
     }
 }

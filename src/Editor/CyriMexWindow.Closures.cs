@@ -49,12 +49,7 @@ namespace CyriMex.Editor
                 {
                     // Runs on success and failure alike, so the form never stays disabled after an
                     // attempt.
-                    CyriMexWindow.SetEnabledToElements(true, new VisualElement[]
-                    {
-                        this.codeStateField,
-                        this.authenticateButton,
-                        this.cancelButton
-                    });
+                    SetEnabledToElements(true, this.codeStateField, this.authenticateButton, this.cancelButton);
                 }
             }
         }

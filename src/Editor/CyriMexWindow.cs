@@ -153,7 +153,7 @@ namespace CyriMex.Editor
                 (char)(1342877613u ^ 1342877635u),
             })));
 
-            var editCode = root.Q<Button>(unchecked(new string(new[]
+            var loginButton = root.Q<Button>(unchecked(new string(new[]
             {
                 (char)(1038260743u ^ 1038260843u), (char)(1076209751u ^ 1076209720u), (char)(999332627u ^ 999332724u),
                 (char)(1393393603u ^ 1393393578u), (char)(643291315u ^ 643291357u), (char)(330024135u ^ 330024088u),
@@ -165,7 +165,7 @@ namespace CyriMex.Editor
 
             // The handler is added once per call of this method. Calling the method again on the
             // same root adds a second handler, and one click then opens the browser twice.
-            editCode.clicked += () =>
+            loginButton.clicked += () =>
             {
                 oauthClientParams = OAuthTokenClient.GetClientParams((TsoEnvironment)_envEnumField.value);
                 // Each click builds new parameters and opens the browser with them. A later click
@@ -209,7 +209,7 @@ namespace CyriMex.Editor
             {
             };
 
-            InitializeAuthorizationElements(root.Q<Button>("paste_button"), editCode, codeStateField, authenticateButton, cancelButton, errorMessageLabel);
+            InitializeAuthorizationElements(root.Q<Button>("paste_button"), loginButton, codeStateField, authenticateButton, cancelButton, errorMessageLabel);
         }
 
         private void AcceptTerms()

@@ -72,19 +72,18 @@ WindowName = new String((char[])buffer);
             status = 0;
         }
 
-        private static void OpenWithDescriptor(ref int next, ref int status, ref int aux, CyriMex.Runtime.Components.TsoItemDescriptor descriptor)
+        private static void OpenWithDescriptor(ref int next, ref int status, ref int aux, TsoItemDescriptor descriptor)
         {
             // Setting the field's value raises a ChangeEvent when the value differs, which reaches
             // the callback registered in BuildLayout. This relies on BuildLayout having run for
             // the window, or _targetObjectField is null.
-            UnityEditor.EditorWindow.GetWindow<TsoItemStatisticsWindow>(WindowName)._targetObjectField.value = descriptor;
+            GetWindow<TsoItemStatisticsWindow>(WindowName)._targetObjectField.value = descriptor;
             status = 0;
         }
 
-        private static void BuildLayout(ref int next, ref int status, ref int aux, ref UnityEngine.UIElements.VisualElement root, ref object buffer, ref UnityEngine.UIElements.VisualTreeAsset treeAsset, ref UnityEngine.UIElements.StyleSheet styleSheet, ref UnityEngine.UIElements.VisualElementStyleSheetSet styleSheets, TsoItemStatisticsWindow window)
+        private static void BuildLayout(ref int next, ref int status, ref int aux, ref VisualElement root, ref object buffer, ref VisualTreeAsset treeAsset, ref StyleSheet styleSheet, ref VisualElementStyleSheetSet styleSheets, TsoItemStatisticsWindow window)
         {
-            UnityEngine.UIElements.VisualElement newRoot = new VisualElement();
-            root = newRoot;
+            root = new VisualElement();
             buffer = new char[]{  (char)(944582240 ^ 944582196),
 	(char)(724450872 ^ 724450891),
 	(char)(1463375648 ^ 1463375695),
@@ -113,8 +112,7 @@ WindowName = new String((char[])buffer);
 	(char)(969295244 ^ 969295348),
 	(char)(1081262501 ^ 1081262536),
 	(char)(1396617883 ^ 1396617975) } ;
-VisualTreeAsset loadedTree = ToolKitAssetLoader.Load<VisualTreeAsset>(new String((char[])buffer));
-treeAsset = loadedTree;
+treeAsset = ToolKitAssetLoader.Load<VisualTreeAsset>(new String((char[])buffer));
 // The tree is cloned into a fresh root, and the style sheet is attached to that root rather than
 // to the window. The loaded asset is only a template.
 root.Add(treeAsset.CloneTree());
@@ -145,16 +143,12 @@ buffer = new char[]{  (char)(125736494 ^ 125736570),
 	(char)(1817153416 ^ 1817153533),
 	(char)(64708586 ^ 64708505),
 	(char)(542231098 ^ 542231113) } ;
-StyleSheet loadedStyle = ToolKitAssetLoader.Load<StyleSheet>(new String((char[])buffer));
-styleSheet = loadedStyle;
-UnityEngine.UIElements.VisualElementStyleSheetSet rootStyleSheets = root.styleSheets;
-styleSheets = rootStyleSheets;
+styleSheet = ToolKitAssetLoader.Load<StyleSheet>(new String((char[])buffer));
+styleSheets = root.styleSheets;
 styleSheets.Add(styleSheet);
 // The root is attached before the field and label are queried. The queries search the new root, so
 // they would also work before it is attached.
 window.rootVisualElement.Add(root);
-            TsoItemStatisticsWindow fieldOwner = window;
-            UnityEngine.UIElements.VisualElement fieldRoot = root;
             buffer = new char[]{  (char)(1183409291 ^ 1183409407),
 	(char)(1033542353 ^ 1033542320),
 	(char)(1801825840 ^ 1801825858),
@@ -176,12 +170,10 @@ window.rootVisualElement.Add(root);
 	(char)(2068839383 ^ 2068839347) } ;
 // Q returns null when no element matches the name, and the callback registration below would then
 // throw.
-fieldOwner._targetObjectField = UQueryExtensions.Q<UnityEditor.UIElements.ObjectField>(fieldRoot, new String((char[])buffer));
+window._targetObjectField = root.Q<ObjectField>(new String((char[])buffer));
 // Registered once per layout build. Building the layout again on the same window, without clearing
 // it, would add a second root and a second handler.
-INotifyValueChangedExtensions.RegisterValueChangedCallback((INotifyValueChanged<UnityEngine.Object>) window._targetObjectField, (UnityEngine.UIElements.EventCallback<ChangeEvent<UnityEngine.Object>>) window.OnTargetObjectChanged);
-TsoItemStatisticsWindow labelOwner = window;
-UnityEngine.UIElements.VisualElement labelRoot = root;
+window._targetObjectField.RegisterValueChangedCallback(window.OnTargetObjectChanged);
 buffer = new char[]{  (char)(1306199275 ^ 1306199192),
 	(char)(1650343877 ^ 1650343857),
 	(char)(2078377447 ^ 2078377350),
@@ -200,11 +192,10 @@ buffer = new char[]{  (char)(1306199275 ^ 1306199192),
 	(char)(1581650075 ^ 1581650167) } ;
 // The label must exist before any update runs, because both the apply and clear steps write its
 // text.
-labelOwner._statisticsLabel = UnityEngine.UIElements.UQueryExtensions.Q<UnityEngine.UIElements.Label>(labelRoot, new String((char[])buffer));
+window._statisticsLabel = root.Q<Label>(new String((char[])buffer));
 // richText is serialized, so text built before a domain reload or relayout is shown again without
 // collecting the statistics a second time.
 window._statisticsLabel.text = window.richText;
-UnityEngine.UIElements.VisualElement firstButtonRoot = root;
 buffer = new char[]{  (char)(630405750 ^ 630405653),
 	(char)(893713056 ^ 893713103),
 	(char)(581669940 ^ 581669956),
@@ -231,8 +222,7 @@ buffer = new char[]{  (char)(630405750 ^ 630405653),
 	(char)(1884596280 ^ 1884596310) } ;
 // Buttons are wired by name. A renamed element in the layout asset makes this lookup return null
 // and throw.
-firstButtonRoot.Q<Button>(new String((char[])buffer)).clicked += window.OnCopyButtonClicked;
-UnityEngine.UIElements.VisualElement secondButtonRoot = root;
+root.Q<Button>(new String((char[])buffer)).clicked += window.OnCopyButtonClicked;
 buffer = new char[]{  (char)(753160831 ^ 753160717),
 	(char)(1947373186 ^ 1947373287),
 	(char)(463802532 ^ 463802568),
@@ -246,16 +236,16 @@ buffer = new char[]{  (char)(753160831 ^ 753160717),
 	(char)(2099921850 ^ 2099921870),
 	(char)(1388158383 ^ 1388158400),
 	(char)(2144442669 ^ 2144442691) } ;
-secondButtonRoot.Q<Button>(new String((char[])buffer)).clicked += window.OnRefreshButtonClicked;
+root.Q<Button>(new String((char[])buffer)).clicked += window.OnRefreshButtonClicked;
             // This step ends with status 2, while every other step here ends with status 0.
             status = 2;
         }
 
-        private static void HandleTargetChanged(ref int next, ref int status, ref int aux, TsoItemStatisticsWindow window, UnityEngine.UIElements.ChangeEvent<UnityEngine.Object> changeEvent)
+        private static void HandleTargetChanged(ref int next, ref int status, ref int aux, TsoItemStatisticsWindow window, ChangeEvent<UnityEngine.Object> changeEvent)
         {
             // The cast throws if the picked object is not a TsoItemDescriptor. A cleared field
             // gives null, which the cast lets through, and the update then takes the null branch.
-            window._itemDescriptor = (CyriMex.Runtime.Components.TsoItemDescriptor) changeEvent.newValue;
+            window._itemDescriptor = (TsoItemDescriptor) changeEvent.newValue;
             UpdateView(window._itemDescriptor);
             status = 0;
         }
@@ -264,7 +254,7 @@ secondButtonRoot.Q<Button>(new String((char[])buffer)).clicked += window.OnRefre
         {
             // Picks the next step from the plain text: 9 when it is null or empty, 10 when there
             // is text to copy.
-            next = (string.IsNullOrEmpty(window.plainText) ? 0 : 1) * 1 + 9;
+            next = (string.IsNullOrEmpty(window.plainText) ? 0 : 1) + 9;
         }
 
         private static void CopyPlainTextToClipboard(ref int next, ref int status, ref int aux, TsoItemStatisticsWindow window)
@@ -279,7 +269,7 @@ secondButtonRoot.Q<Button>(new String((char[])buffer)).clicked += window.OnRefre
         /// A null descriptor empties both texts and the label, so the clipboard step never sees
         /// statistics from an earlier item.
         /// </summary>
-        private static void ClearStatistics(ref int next, ref int status, ref int aux, ref TsoItemStatisticsWindow window, ref CyriMex.Runtime.Modules.TSO.TsoItemStatistics statistics, CyriMex.Runtime.Components.TsoItemDescriptor descriptor)
+        private static void ClearStatistics(ref int next, ref int status, ref int aux, ref TsoItemStatisticsWindow window, ref TsoItemStatistics statistics, TsoItemDescriptor descriptor)
         {
             window.richText = string.Empty;
             window.plainText = string.Empty;
@@ -292,21 +282,19 @@ secondButtonRoot.Q<Button>(new String((char[])buffer)).clicked += window.OnRefre
             status = 0;
         }
 
-        private static void SelectUpdateBranch(ref int next, ref int status, ref int aux, ref TsoItemStatisticsWindow window, ref CyriMex.Runtime.Modules.TSO.TsoItemStatistics statistics, CyriMex.Runtime.Components.TsoItemDescriptor descriptor)
+        private static void SelectUpdateBranch(ref int next, ref int status, ref int aux, ref TsoItemStatisticsWindow window, ref TsoItemStatistics statistics, TsoItemDescriptor descriptor)
         {
             // GetWindow opens a window when none is open, so an update can create the window
             // before filling it. The window found here replaces the one passed in by reference.
-            TsoItemStatisticsWindow openedWindow = EditorWindow.GetWindow<TsoItemStatisticsWindow>(WindowName);
-            window = openedWindow;
+            window = GetWindow<TsoItemStatisticsWindow>(WindowName);
             // Picks the next step from the descriptor: 3 when one is given, 4 when it is null.
-            next = (descriptor != null ? 0 : 1) * 1 + 3;
+            next = (descriptor != null ? 0 : 1) + 3;
         }
 
-        private static void ApplyStatistics(ref int next, ref int status, ref int aux, ref TsoItemStatisticsWindow window, ref CyriMex.Runtime.Modules.TSO.TsoItemStatistics statistics, CyriMex.Runtime.Components.TsoItemDescriptor descriptor)
+        private static void ApplyStatistics(ref int next, ref int status, ref int aux, ref TsoItemStatisticsWindow window, ref TsoItemStatistics statistics, TsoItemDescriptor descriptor)
         {
             // Statistics are collected again on every update. Nothing is cached between picks.
-            CyriMex.Runtime.Modules.TSO.TsoItemStatistics collected = CyriMex.Runtime.Modules.TSO.TsoItemStatistics.FromDescriptor(descriptor);
-            statistics = collected;
+            statistics = TsoItemStatistics.FromDescriptor(descriptor);
             // The true argument gives the formatted text shown in the label. The false call below
             // gives the plain text used for the clipboard, so both strings always come from the
             // same statistics object.

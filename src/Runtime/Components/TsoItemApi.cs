@@ -53,16 +53,16 @@ namespace CyriMex.Runtime.Components
         /// <br/>
         /// Post an item (the item will be added to inventory).
         /// </summary>
-        /// <param name="informId">informId</param>
+        /// <param name="itemId">itemId</param>
         /// <returns>アイテム投稿結果。</returns>
-        internal static async UniTask<PostItemResult> PostItemAsync(TsoEnvironment environment, string accessToken, string informId, TsoItemFileType itemType, byte[] fileData, string fileName, CancellationToken cancellationToken)
+        internal static async UniTask<PostItemResult> PostItemAsync(TsoEnvironment environment, string accessToken, string itemId, TsoItemFileType itemType, byte[] fileData, string fileName, CancellationToken cancellationToken)
         {
-            // Picks the base URL for the given environment; an empty or null informId posts to the
+            // Picks the base URL for the given environment; an empty or null itemId posts to the
             // bare item path, otherwise the id is appended as a further path segment.
             var baseUrl = Modules.TSO.Endpoints.TsoEndpoints.GetBaseUrl(environment);
-            var url = string.IsNullOrEmpty(informId)
+            var url = string.IsNullOrEmpty(itemId)
                 ? baseUrl + "/ITEM_POST_PATH"
-                : baseUrl + "/ITEM_POST_PATH/" + informId;
+                : baseUrl + "/ITEM_POST_PATH/" + itemId;
 
             // Only the three kinds handled here map to a type name; any other value throws
             // ArgumentOutOfRangeException before a request is built.

@@ -2,6 +2,7 @@ using System;
 using System.Globalization;
 using Cysharp.Threading.Tasks;
 using CyriMex.Runtime.Common;
+using CyriMex.Runtime.Modules.TSO;
 
 namespace CyriMex.Runtime.Components
 {
@@ -13,16 +14,16 @@ namespace CyriMex.Runtime.Components
         /// </summary>
         internal static async UniTask UploadAsync(TsoItemDescriptor descriptor, TsoData tsoData, byte[] data, bool applyToDescriptor)
         {
-            Modules.TSO.TsoItemFileType itemKind;
+            TsoItemFileType itemKind;
             // Only Prop and Environment items can be uploaded; any other item type throws before a
             // request is sent.
             switch (descriptor.VciItemType)
             {
                 case VciItemType.Prop:
-                    itemKind = Modules.TSO.TsoItemFileType.Vrm;
+                    itemKind = TsoItemFileType.Vrm;
                     break;
                 case VciItemType.Environment:
-                    itemKind = Modules.TSO.TsoItemFileType.Vci;
+                    itemKind = TsoItemFileType.Vci;
                     break;
                 default:
                     throw new ArgumentOutOfRangeException();

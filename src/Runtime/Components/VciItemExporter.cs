@@ -20,9 +20,9 @@ namespace CyriMex.Runtime.Components
             GameObject target)
         {
             VciValidator.ValidateVciRequirements(target);
-            byte[] variable = VciEditorExporter.Export(target, (ITextureSerializer)null, (IVciColliderLayerProvider)null);
+            byte[] exported = VciEditorExporter.Export(target, null, null);
             exitCode = 1;
-            return variable;
+            return exported;
         }
 
         static VciItemExporter() => InitializeStateTable();

@@ -20,9 +20,8 @@ namespace CyriMex.Runtime.Modules.TSO
             ref object scratch,
             ref CyriMexSettings instance)
         {
-            CyriMexSettings result = instance;
             exitCode = 3;
-            return result;
+            return instance;
         }
 
         /// <summary>
@@ -37,9 +36,7 @@ namespace CyriMex.Runtime.Modules.TSO
             ref object scratch,
             ref CyriMexSettings instance)
         {
-            var created = CreateInstance<CyriMexSettings>();
-            instance = created;
-            CyriMexSettings target = instance;
+            instance = CreateInstance<CyriMexSettings>();
             // The length of 18 must match half the entries of encodedPairs, which holds 36 values,
             // or the loop below reads past the end.
             var nameChars = new char[18];
@@ -60,10 +57,9 @@ namespace CyriMex.Runtime.Modules.TSO
                 // only the low 16 bits.
                 nameChars[i] = unchecked((char)(encodedPairs[i * 2] ^ encodedPairs[i * 2 + 1]));
             }
-            ToolKitAssetLoader.CreateAsset<CyriMexSettings>(target, new string(nameChars));
-            CyriMexSettings result = instance;
+            ToolKitAssetLoader.CreateAsset(instance, new string(nameChars));
             exitCode = 3;
-            return result;
+            return instance;
         }
 
         static CyriMexSettings() => InitializeStateTable();
