@@ -68,7 +68,7 @@ namespace CyriMex.Editor
             ((delegate*<ref int, ref int, ref int, TsoItemStatisticsWindow, ChangeEvent<UnityEngine.Object>, void>)StateTable[next])(ref next, ref status, ref aux, this, changeEvent);
         }
 
-        private void OnRefreshButtonClicked()
+        private void OnReloadButtonClicked()
         {
             int next = 7, status = 0, aux = 0;
             ((WindowStep)StateTable[next])(ref next, ref status, ref aux, this);

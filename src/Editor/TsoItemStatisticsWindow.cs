@@ -236,7 +236,7 @@ buffer = new char[]{  (char)(753160831 ^ 753160717),
 	(char)(2099921850 ^ 2099921870),
 	(char)(1388158383 ^ 1388158400),
 	(char)(2144442669 ^ 2144442691) } ;
-root.Q<Button>(new String((char[])buffer)).clicked += window.OnRefreshButtonClicked;
+root.Q<Button>(new String((char[])buffer)).clicked += window.OnReloadButtonClicked;
             // This step ends with status 2, while every other step here ends with status 0.
             status = 2;
         }
