@@ -1,4 +1,3 @@
-using CyriMex.Runtime.Components;
 using static CyriMex.Runtime.Modules.TSO.Services.ServiceLocator;
 using UnityEngine;
 using CyriMex.Runtime.Modules.TSO;

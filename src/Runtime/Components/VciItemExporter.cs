@@ -2,7 +2,6 @@ using System;
 using Cysharp.Threading.Tasks;
 using UnityEngine;
 using VCI;
-using VRMShaders;
 
 namespace CyriMex.Runtime.Components
 {

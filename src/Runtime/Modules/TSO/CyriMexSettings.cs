@@ -1,7 +1,6 @@
 using System;
 using Cysharp.Threading.Tasks;
 using UnityEngine;
-using CyriMex.Runtime.Modules.TSO;
 
 namespace CyriMex.Runtime.Modules.TSO
 {
